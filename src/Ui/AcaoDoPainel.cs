@@ -1,0 +1,9 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Effects;
+
+namespace TorvoVik.Ui
+{
+    /// <summary>Resultado das ações dos painéis não-modais (Concluir / Cancelar).</summary>
+    public enum AcaoDoPainel { Nenhuma, Concluir, Cancelar }
+}

@@ -1,0 +1,10 @@
+using System.Windows;
+using System.Windows.Controls;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using TorvoVik.Brain;
+
+namespace TorvoVik.Ui;
+
+/// <summary>Uma linha da lista: um tipo de esquadria do projeto.</summary>
+public sealed record EsquadriaTipo(long Id, string Familia, string Tipo, string MarcaAtual, double LarguraMm, int Instancias);

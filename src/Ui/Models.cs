@@ -1,0 +1,8 @@
+namespace TorvoVik.Ui;
+
+public sealed record TabelaDisponivel(long Id, string Nome, string Detalhe);
+
+/// <summary>
+/// JaExiste is true when this family already exists as a reference.
+/// </summary>
+public sealed record FamiliaParaExtrair(long Id, string Nome, string Categoria, bool JaExiste);

@@ -1,0 +1,7 @@
+using System.Windows.Controls;
+
+namespace TorvoVik.Ui
+{
+    /// <summary>Tipo de aviso para a notificação do plugin.</summary>
+    public enum TipoAviso { Info, Sucesso, Erro }
+}
