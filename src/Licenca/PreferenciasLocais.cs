@@ -10,7 +10,7 @@ internal static class PreferenciasLocais
     /// <summary>
     /// Per-user roaming folder, so each Windows account keeps its own last e-mail.
     /// </summary>
-    private static readonly string Pasta = System.IO.Path.Combine(
+    internal static readonly string Pasta = System.IO.Path.Combine(
         System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
         "TorvoVik");
 
@@ -44,5 +44,34 @@ internal static class PreferenciasLocais
         {
             // Se não der para gravar, segue sem.
         }
+    }
+
+    private static readonly System.Text.Json.JsonSerializerOptions Formato = new() { WriteIndented = true };
+
+    /// <summary>
+    /// Lê um arquivo JSON desta pasta; sem o arquivo, ou ilegível, devolve os valores padrão.
+    /// Serve a todos os ajustes e preferências do plugin.
+    /// </summary>
+    internal static T Carregar<T>(string arquivo) where T : new()
+    {
+        try
+        {
+            var caminho = System.IO.Path.Combine(Pasta, arquivo);
+            if (System.IO.File.Exists(caminho))
+                return System.Text.Json.JsonSerializer.Deserialize<T>(System.IO.File.ReadAllText(caminho)) ?? new T();
+        }
+        catch (System.Exception)
+        {
+            // A damaged file gives the defaults, as a missing one does.
+        }
+        return new T();
+    }
+
+    /// <summary>Grava em JSON nesta pasta. Uma falha chega a quem chamou, que avisa o usuário.</summary>
+    internal static void Salvar<T>(string arquivo, T dados)
+    {
+        System.IO.Directory.CreateDirectory(Pasta);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(Pasta, arquivo),
+            System.Text.Json.JsonSerializer.Serialize(dados, Formato));
     }
 }

@@ -1,0 +1,71 @@
+using System.Reflection;
+using Autodesk.Revit.UI;
+using TorvoVik.Comandos;
+using TorvoVik.Licenca;
+using TorvoVik.Ui;
+
+namespace TorvoVik;
+
+/// <summary>
+/// A entrada do plugin: o Revit chama OnStartup ao abrir e ela monta a aba TORVOVIK, com um
+/// botão por comando.
+/// </summary>
+public class App : IExternalApplication
+{
+    private const string Aba = "TORVOVIK";
+
+    /// <summary>Os botões, painel a painel, na ordem dos ícones.</summary>
+    private static readonly (string Painel, Icone Icone, Type Comando, string Rotulo)[] Botoes =
+    {
+        ("Conta", Icone.Auditoria, typeof(AuditoriaModelo), "Auditoria"),
+        ("Conta", Icone.VerificarNormas, typeof(VerificarNormas), "Verificar Normas"),
+        ("Conta", Icone.Ajustes, typeof(Ajustes), "Ajustes Gerais"),
+        ("Conta", Icone.Atualizar, typeof(Atualizar), "Versão nova"),
+        ("Conta", Icone.Conta, typeof(Conta), "Conta"),
+    };
+
+    /// <summary>Os botões dos comandos pagos, que mudam de ícone com o login.</summary>
+    private readonly List<(PushButton Botao, Icone Icone)> _pagos = new();
+    private bool _temaEscuro;
+
+    public Result OnStartup(UIControlledApplication aplicacao)
+    {
+        CoresDasAbas.Iniciar(aplicacao);
+        _temaEscuro = UIThemeManager.CurrentTheme == UITheme.Dark;
+        aplicacao.CreateRibbonTab(Aba);
+        var assembly = Assembly.GetExecutingAssembly().Location;
+        foreach (var painel in Botoes.GroupBy(b => b.Painel))
+        {
+            var ribbon = aplicacao.CreateRibbonPanel(Aba, painel.Key);
+            foreach (var (_, icone, comando, rotulo) in painel)
+            {
+                var botao = (PushButton)ribbon.AddItem(new PushButtonData(comando.Name, rotulo, assembly, comando.FullName!));
+                bool pago = typeof(ComandoPago).IsAssignableFrom(comando);
+                if (pago) _pagos.Add((botao, icone));
+                Pintar(botao, icone, pago && !Sessao.Logado);
+            }
+        }
+
+        // Signing in or out redraws the paid buttons, locked while nobody is signed in.
+        Sessao.Alterada += Redesenhar;
+        return Result.Succeeded;
+    }
+
+    public Result OnShutdown(UIControlledApplication aplicacao)
+    {
+        Sessao.Alterada -= Redesenhar;
+        return Result.Succeeded;
+    }
+
+    private void Redesenhar()
+    {
+        foreach (var (botao, icone) in _pagos)
+            Pintar(botao, icone, !Sessao.Logado);
+    }
+
+    private void Pintar(PushButton botao, Icone icone, bool bloqueado)
+    {
+        botao.LargeImage = Icones.Gerar(icone, 32, _temaEscuro, bloqueado);
+        botao.Image = Icones.Gerar(icone, 16, _temaEscuro, bloqueado);
+    }
+}
