@@ -71,10 +71,8 @@ namespace TorvoVik.Modelo
         /// <summary>CNPJ, responsável, registro e contatos numa linha; vazia quando não há nenhum.</summary>
         public string LinhaDeIdentificacao() => string.Join(" · ", new[]
             {
-                Cnpj.Length > 0 ? "CNPJ " + Cnpj : Cnpj,
-                Responsavel.Length > 0 ? "Responsável técnico: " + Responsavel : Responsavel,
-                Registro.Length > 0 ? "CREA / CAU " + Registro : Registro,
-                Telefone, Email, Site,
-            }.Where(campo => !string.IsNullOrWhiteSpace(campo)));
+                ("CNPJ ", Cnpj), ("Responsável técnico: ", Responsavel), ("CREA / CAU ", Registro),
+                ("", Telefone), ("", Email), ("", Site),
+            }.Where(c => !string.IsNullOrWhiteSpace(c.Item2)).Select(c => c.Item1 + c.Item2.Trim()));
     }
 }
