@@ -17,6 +17,9 @@ public class App : IExternalApplication
     /// <summary>Os botões, painel a painel, na ordem dos ícones.</summary>
     private static readonly (string Painel, Icone Icone, Type Comando, string Rotulo)[] Botoes =
     {
+        ("Pranchas", Icone.CriarPranchas, typeof(CriarPranchas), "Criar Pranchas"),
+        ("Pranchas", Icone.MontarPranchas, typeof(MontarPranchas), "Montar Pranchas"),
+        ("Pranchas", Icone.PublicarPranchas, typeof(PublicarPranchas), "Publicar Pranchas"),
         ("Conta", Icone.Auditoria, typeof(AuditoriaModelo), "Auditoria"),
         ("Conta", Icone.VerificarNormas, typeof(VerificarNormas), "Verificar Normas"),
         ("Conta", Icone.Ajustes, typeof(Ajustes), "Ajustes Gerais"),

@@ -1,3 +1,5 @@
+using System.Windows;
+using System.Windows.Controls;
 using TorvoVik.Modelo;
 
 namespace TorvoVik.Ui;
@@ -133,7 +135,7 @@ public class JanelaCriarPranchas : JanelaMelvevex
         {
             // Only the rows that pass the current filter are toggled. Rows hidden by the filter
             // keep their state.
-            List<(long, string, CheckBox)> visiveis = _vistas.Where(v => v.Caixa.Visibility == Visibility.Visible).ToList();
+            List<(long Id, string Busca, CheckBox Caixa)> visiveis = _vistas.Where(v => v.Caixa.Visibility == Visibility.Visible).ToList();
             // True when at least one visible row is unchecked. In that case the click checks every
             // visible row; if all are already checked, it unchecks them all.
             bool todasMarcadas = visiveis.Any(v => v.Caixa.IsChecked != true);

@@ -87,6 +87,144 @@ public class JanelaMontarPranchas : JanelaMelvevex
     /// <summary>Pranchas montadas, cada uma com as suas vistas.</summary>
     public List<PranchaMontada> Pranchas { get; private set; } = [];
 
+    public JanelaMontarPranchas(IReadOnlyList<VistaDisponivel> vistas, IReadOnlyList<CarimboDisponivel> carimbos,
+        IReadOnlyList<ModeloDeVistaDisponivel> modelos, string numeroSugerido, PreferenciasPranchas preferencias,
+        Func<long, ImageSource?> previewDaVista, Func<long, ImageSource?> previewDoCarimbo)
+    {
+        Title = "Montar Pranchas";
+        Width = 1280;
+        Height = 820;
+        MinWidth = 1000;
+        MinHeight = 640;
+
+        _disponiveis = vistas.ToList();
+        OrdenarDisponiveis();
+        _carimbos = carimbos;
+        _modelos = modelos;
+        _previewDaVista = previewDaVista;
+        _previewDoCarimbo = previewDoCarimbo;
+        // A suggestion that cannot be read starts the series at 1.
+        _numeracao = NumeracaoPranchas.TentarLer(numeroSugerido, out NumeracaoPranchas lida) ? lida : new("", 1, 1);
+        _proximoNumero = _numeracao.Inicio;
+        _margemMm = preferencias.MargemMm;
+        _posicaoCarimbo = preferencias.PosicaoCarimbo;
+        _faixaCarimboMm = preferencias.TamanhoCarimboMm;
+        _pranchas = [];
+        // The drawing keeps the A0 proportion, so every sheet up to A0 fits it.
+        _larguraDesenho = 700;
+        _alturaDesenho = 700 * A0AlturaMm / A0LarguraMm;
+
+        // Vistas fora de pranchas
+        var filtro = new TextBox();
+        filtro.TextChanged += (_, _) => AtualizarListaDeVistas(filtro.Text.Trim());
+        _listaVistas = new StackPanel();
+        var colunaVistas = new StackPanel { Margin = new Thickness(0, 0, 16, 0) };
+        colunaVistas.Children.Add(Texto("Vistas fora de pranchas", "Secao", new Thickness(0, 0, 0, 8)));
+        colunaVistas.Children.Add(Rotulado("Filtrar", filtro, new Thickness(0, 0, 0, 8)));
+        colunaVistas.Children.Add(Texto("Arraste para a folha, ou clique duas vezes para pôr na prancha ativa.", "Secundario",
+            new Thickness(0, 0, 0, 8)));
+        colunaVistas.Children.Add(new ScrollViewer { Content = _listaVistas, Height = 560, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
+
+        // Folha
+        _numero = new TextBox();
+        _nome = new TextBox();
+        _carimbo = new ComboBox { ItemsSource = carimbos.Select(c => c.Nome).ToList() };
+        // The last title block used comes back when it is still in the project.
+        int indiceCarimbo = carimbos.ToList().FindIndex(c => c.Nome == preferencias.Carimbo);
+        _carimbo.SelectedIndex = Math.Max(indiceCarimbo, 0);
+        var cabecalho = new Grid();
+        cabecalho.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(110) });
+        cabecalho.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        cabecalho.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        var campos = new[]
+        {
+            Rotulado("Número", _numero, new Thickness(0, 0, 10, 0)), Rotulado("Nome", _nome, new Thickness(0, 0, 10, 0)),
+            Rotulado("Carimbo (todas as pranchas)", _carimbo),
+        };
+        for (int i = 0; i < campos.Length; i++)
+        {
+            Grid.SetColumn(campos[i], i);
+            cabecalho.Children.Add(campos[i]);
+        }
+        _tamanhoDaFolha = Texto(string.Empty, "Secundario", new Thickness(0, 6, 0, 6));
+        _fundoDaFolha = new Image { Stretch = Stretch.Fill, IsHitTestVisible = false };
+        _folha = new Canvas { AllowDrop = true, Background = Brushes.Transparent, ClipToBounds = true };
+        _folha.Drop += AoSoltarNaFolha;
+        _grade = new CheckBox { Content = "Grade de 5 mm", IsChecked = true, VerticalAlignment = VerticalAlignment.Center };
+        _preview = new CheckBox { Content = "Mostrar o desenho das vistas", Margin = new Thickness(16, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+        Button organizar = Botao("Organizar", false);
+        organizar.Click += (_, _) => Organizar();
+        var colunaFolha = new StackPanel();
+        colunaFolha.Children.Add(cabecalho);
+        colunaFolha.Children.Add(_tamanhoDaFolha);
+        colunaFolha.Children.Add(Quadro(_folha));
+        colunaFolha.Children.Add(Linha(HorizontalAlignment.Left, new Thickness(0, 10, 0, 0), _grade, _preview, organizar));
+
+        // Pranchas e a vista selecionada
+        _listaPranchas = new StackPanel();
+        Button nova = Botao("Nova prancha", false);
+        nova.Margin = new Thickness(0);
+        nova.Click += (_, _) => NovaPrancha();
+        Button remover = Botao("Remover", false);
+        remover.Click += (_, _) => RemoverPrancha();
+        _vistaSelecionada = Texto(string.Empty, "Secundario", new Thickness(0, 0, 0, 8));
+        _modelo = new ComboBox();
+        _escalaVista = new TextBox();
+        var colunaPranchas = new StackPanel { Margin = new Thickness(16, 0, 0, 0) };
+        colunaPranchas.Children.Add(Texto("Pranchas", "Secao", new Thickness(0, 0, 0, 8)));
+        colunaPranchas.Children.Add(Linha(HorizontalAlignment.Left, new Thickness(0, 0, 0, 8), nova, remover));
+        colunaPranchas.Children.Add(new ScrollViewer { Content = _listaPranchas, Height = 300, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
+        colunaPranchas.Children.Add(Texto("Vista selecionada", "Secao", new Thickness(0, 16, 0, 8)));
+        colunaPranchas.Children.Add(_vistaSelecionada);
+        colunaPranchas.Children.Add(Rotulado("Modelo de vista", _modelo, new Thickness(0, 0, 0, 8)));
+        colunaPranchas.Children.Add(Rotulado("Escala (1:)", _escalaVista));
+        colunaPranchas.Children.Add(Texto("Clique duas vezes numa vista da folha para tirá-la da prancha.", "Secundario",
+            new Thickness(0, 8, 0, 0)));
+
+        var colunas = new Grid();
+        colunas.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(260) });
+        colunas.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        colunas.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        Grid.SetColumn(colunaFolha, 1);
+        Grid.SetColumn(colunaPranchas, 2);
+        colunas.Children.Add(colunaVistas);
+        colunas.Children.Add(colunaFolha);
+        colunas.Children.Add(colunaPranchas);
+
+        _rodape = Texto(string.Empty, "Secundario");
+        _rodape.VerticalAlignment = VerticalAlignment.Center;
+        _erro = Erro();
+        Button criar = Botao("Criar pranchas", true);
+        criar.Click += (_, _) => Confirmar();
+        Button cancelar = Botao("Cancelar", false);
+        cancelar.IsCancel = true;
+        var rodape = new DockPanel { Margin = new Thickness(0, 14, 0, 0) };
+        DockPanel.SetDock(_rodape, Dock.Left);
+        rodape.Children.Add(_rodape);
+        rodape.Children.Add(Linha(HorizontalAlignment.Right, new Thickness(0), criar, cancelar));
+        MontarConteudo(colunas, rodape, _erro);
+
+        NovaPrancha();
+        AtualizarListaDeVistas(string.Empty);
+
+        // Hooked after the first sheet exists, since each handler works on the current sheet.
+        _carimbo.SelectionChanged += (_, _) => DesenharFolha();
+        _preview.Checked += (_, _) => DesenharFolha();
+        _preview.Unchecked += (_, _) => DesenharFolha();
+        _modelo.SelectionChanged += (_, _) => AplicarModelo();
+        _escalaVista.LostFocus += (_, _) => AplicarEscala();
+        _numero.TextChanged += (_, _) =>
+        {
+            _atual.Numero = _numero.Text.Trim();
+            AtualizarListaDePranchas();
+        };
+        _nome.TextChanged += (_, _) =>
+        {
+            _atual.Nome = _nome.Text.Trim();
+            AtualizarListaDePranchas();
+        };
+    }
+
     private void NovaPrancha()
     {
         _atual = new Prancha { Numero = _numeracao.Formatar(_proximoNumero), Nome = $"Prancha {_proximoNumero}" };
