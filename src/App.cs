@@ -17,9 +17,13 @@ public class App : IExternalApplication
     /// <summary>Os botões, painel a painel, na ordem dos ícones.</summary>
     private static readonly (string Painel, Icone Icone, Type Comando, string Rotulo)[] Botoes =
     {
+        ("Cotas e PDF", Icone.ModelarPdf, typeof(ModelarPdf), "Modelar do PDF"),
+        ("Modelo", Icone.PisoAutomatico, typeof(PisoAutomatico), "Piso Automático"),
+        ("Modelo", Icone.ForroAutomatico, typeof(ForroAutomatico), "Forro Automático"),
         ("Pranchas", Icone.CriarPranchas, typeof(CriarPranchas), "Criar Pranchas"),
         ("Pranchas", Icone.MontarPranchas, typeof(MontarPranchas), "Montar Pranchas"),
         ("Pranchas", Icone.PublicarPranchas, typeof(PublicarPranchas), "Publicar Pranchas"),
+        ("Conta", Icone.RenomearEsquadrias, typeof(RenomearEsquadrias), "Renomear Esquadrias"),
         ("Conta", Icone.Auditoria, typeof(AuditoriaModelo), "Auditoria"),
         ("Conta", Icone.VerificarNormas, typeof(VerificarNormas), "Verificar Normas"),
         ("Conta", Icone.Ajustes, typeof(Ajustes), "Ajustes Gerais"),

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using TorvoVik.Brain;
 
 namespace TorvoVik.Ui;
 
