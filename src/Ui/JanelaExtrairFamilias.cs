@@ -88,7 +88,7 @@ public class JanelaExtrairFamilias : JanelaMelvevex
         conteudo.Children.Add(Texto($"Biblioteca: {pasta}", "Secundario", new Thickness(0, 4, 0, 0)));
 
         _erro = Erro();
-        var extrair = Botao("Extrair", padrao: true);
+        var extrair = Botao("Extrair", primario: true);
         extrair.Click += (_, _) => Confirmar();
         var cancelar = Botao("Cancelar");
         cancelar.Click += (_, _) => DialogResult = false;

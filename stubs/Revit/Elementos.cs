@@ -69,6 +69,10 @@ namespace Autodesk.Revit.DB
     {
         public Family(Document document) : base(document) { }
 
+        public Category? FamilyCategory { get; set; }
+        public bool IsEditable { get; set; } = true;
+        public bool IsInPlace { get; set; }
+
         public ISet<ElementId> GetFamilySymbolIds() => new FilteredElementCollector(Document).OfClass(typeof(FamilySymbol))
             .Cast<FamilySymbol>().Where(s => s.Family == this).Select(s => s.Id).ToHashSet();
     }
@@ -120,7 +124,11 @@ namespace Autodesk.Revit.DB
         public bool IsLinked { get; set; }
     }
 
-    public enum ViewType { Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, DraftingView, Section, AreaPlan, EngineeringPlan, Detail }
+    public enum ViewType
+    {
+        Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, DraftingView, Section, AreaPlan,
+        EngineeringPlan, Detail, ProjectBrowser, Report, Legend, SystemBrowser,
+    }
 
     public class View : Element
     {
@@ -149,6 +157,17 @@ namespace Autodesk.Revit.DB
             Document.GetElement(templateId) is View { IsTemplate: true } modelo && modelo.ViewType == ViewType;
 
         public ICollection<ElementId> GetNonControlledTemplateParameterIds() => NonControlledTemplateParameterIds.ToList();
+
+        /// <summary>What the view draws differently, by element and by category.</summary>
+        public Dictionary<ElementId, OverrideGraphicSettings> Overrides { get; } = new();
+
+        public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings overrideGraphicSettings) =>
+            Overrides[elementId] = overrideGraphicSettings;
+
+        public bool IsCategoryOverridable(ElementId categoryId) => true;
+
+        public void SetCategoryOverrides(ElementId categoryId, OverrideGraphicSettings overrideGraphicSettings) =>
+            Overrides[categoryId] = overrideGraphicSettings;
     }
 
     public class ViewPlan : View
