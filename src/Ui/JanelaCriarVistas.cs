@@ -1,3 +1,6 @@
+using System.Windows;
+using System.Windows.Controls;
+
 namespace TorvoVik.Ui;
 
 /// <summary>Diálogo "Criar Vistas": tipos de vista, níveis e caixas de escopo.</summary>

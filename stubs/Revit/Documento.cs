@@ -48,6 +48,9 @@ namespace Autodesk.Revit.DB
 
         public ApplicationServices.Application Application { get; } = new();
 
+        /// <summary>The project's phases, in the order they were made.</summary>
+        public IEnumerable<Phase> Phases => new FilteredElementCollector(this).OfClass(typeof(Phase)).Cast<Phase>();
+
         /// <summary>Revit's creation calls that hang off the document, such as NewFamilyInstance.</summary>
         public Creation.Document Create => new(this);
 
@@ -130,6 +133,7 @@ namespace Autodesk.Revit.DB
         OST_Ceilings = -2000038,
         OST_Rooms = -2000160,
         OST_TitleBlocks = -2000280,
+        OST_VolumeOfInterest = -2006000,
     }
 
     public enum BuiltInParameter
@@ -150,6 +154,9 @@ namespace Autodesk.Revit.DB
         INSTANCE_SILL_HEIGHT_PARAM = -1001364,
         FLOOR_HEIGHTABOVELEVEL_PARAM = -1001555,
         CEILING_HEIGHTABOVELEVEL_PARAM = -1007600,
+        WALL_USER_HEIGHT_PARAM = -1001300,
+        VIEW_PHASE = -1012101,
+        VIEWER_VOLUME_OF_INTEREST_CROP = -1006910,
         SHEET_WIDTH = -1010106,
         SHEET_HEIGHT = -1010105,
         VIEW_SCALE = -1005500,
@@ -164,16 +171,19 @@ namespace Autodesk.Revit.DB
 
         public Parameter(string? valor) { StorageType = StorageType.String; _valor = valor; }
         public Parameter(double valor) { StorageType = StorageType.Double; _valor = valor; }
+        public Parameter(ElementId valor) { StorageType = StorageType.ElementId; _valor = valor; }
 
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; set; }
 
         public string? AsString() => StorageType == StorageType.String ? (string?)_valor : null;
         public double AsDouble() => _valor is double d ? d : 0;
+        public ElementId AsElementId() => _valor as ElementId ?? ElementId.InvalidElementId;
 
         /// <summary>False, with nothing changed, for a read-only parameter or another kind of value.</summary>
         public bool Set(double value) => Guardar(StorageType.Double, value);
         public bool Set(string value) => Guardar(StorageType.String, value);
+        public bool Set(ElementId value) => Guardar(StorageType.ElementId, value);
 
         internal Parameter Copia() => (Parameter)MemberwiseClone();
 
@@ -253,10 +263,16 @@ namespace Autodesk.Revit.DB
             _elementos = document.Elementos;
         }
 
-        /// <summary>Only the elements that the view owns (on a sheet: its viewports and title block).</summary>
+        /// <summary>
+        /// What the view shows: the elements it owns (on a sheet, its viewports and title block)
+        /// and the model elements, in a plan only those of its level.
+        /// </summary>
         public FilteredElementCollector(Document document, ElementId viewId)
         {
-            _elementos = document.Elementos.Where(e => e.OwnerViewId == viewId);
+            var nivel = (document.GetElement(viewId) as View)?.GenLevel;
+            _elementos = document.Elementos.Where(e => e.OwnerViewId == viewId
+                || (e.OwnerViewId == ElementId.InvalidElementId && e.Category != null && e is not ElementType
+                    && (nivel == null || e.LevelId == nivel.Id)));
         }
 
         public FilteredElementCollector WhereElementIsNotElementType()

@@ -23,6 +23,11 @@ namespace Autodesk.Revit.DB
 
         public BoundingBoxXYZ? get_BoundingBox(View? view) => BoundingBox;
 
+        /// <summary>The curves a test gives the element (a scope box's edges); get_Geometry reads them.</summary>
+        public List<GeometryObject> Geometry { get; } = new();
+
+        public GeometryElement? get_Geometry(Options options) => Geometry.Count == 0 ? null : new GeometryElement(Geometry);
+
         /// <summary>A point for rooms and family instances, a curve for walls.</summary>
         public Location? Location { get; set; }
         /// <summary>The type of a wall, floor or ceiling; a family instance's is its symbol.</summary>
@@ -132,7 +137,12 @@ namespace Autodesk.Revit.DB
 
     public class View : Element
     {
-        public View(Document document) : base(document) { }
+        /// <summary>Every view has a phase and may be cropped by a scope box.</summary>
+        public View(Document document) : base(document)
+        {
+            BuiltInParameters[BuiltInParameter.VIEW_PHASE] = new Parameter(ElementId.InvalidElementId);
+            BuiltInParameters[BuiltInParameter.VIEWER_VOLUME_OF_INTEREST_CROP] = new Parameter(ElementId.InvalidElementId);
+        }
 
         public ViewType ViewType { get; set; }
         public bool IsTemplate { get; set; }
@@ -140,8 +150,13 @@ namespace Autodesk.Revit.DB
         public int Scale { get; set; } = 100;
         /// <summary>The level of a plan; null for views that have none.</summary>
         public Level? GenLevel => Document.GetElement(LevelId) as Level;
-        /// <summary>The model extents the view shows, in feet.</summary>
+        /// <summary>The model extents the view shows, in feet; its Transform is the view's right, up and direction.</summary>
         public BoundingBoxXYZ? CropBox { get; set; }
+        public bool CropBoxActive { get; set; }
+        public XYZ RightDirection => CropBox?.Transform.BasisX ?? XYZ.BasisX;
+        public XYZ UpDirection => CropBox?.Transform.BasisY ?? XYZ.BasisY;
+        /// <summary>Towards the viewer.</summary>
+        public XYZ ViewDirection => CropBox?.Transform.BasisZ ?? XYZ.BasisZ;
         /// <summary>The template parameters a template leaves to its views; the others it controls.</summary>
         public List<ElementId> NonControlledTemplateParameterIds { get; } = new();
 
@@ -173,6 +188,93 @@ namespace Autodesk.Revit.DB
     public class ViewPlan : View
     {
         public ViewPlan(Document document) : base(document) { ViewType = ViewType.FloorPlan; }
+
+        public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId) =>
+            new(document) { TypeId = viewFamilyTypeId, LevelId = levelId };
+    }
+
+    public class View3D : View
+    {
+        public View3D(Document document) : base(document) { ViewType = ViewType.ThreeD; }
+
+        public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId) =>
+            new(document) { TypeId = viewFamilyTypeId };
+    }
+
+    public class ViewSection : View
+    {
+        public ViewSection(Document document) : base(document) { ViewType = ViewType.Section; }
+
+        /// <summary>A section looking along the box's -Z, cut at its Max.Z, as far as its Min.Z.</summary>
+        public static ViewSection CreateSection(Document document, ElementId viewFamilyTypeId, BoundingBoxXYZ sectionBox) =>
+            new(document) { TypeId = viewFamilyTypeId, CropBox = sectionBox, CropBoxActive = true };
+    }
+
+    public enum ViewFamily { FloorPlan, CeilingPlan, ThreeDimensional, Section, Elevation }
+
+    public class ViewFamilyType : ElementType
+    {
+        public ViewFamilyType(Document document) : base(document) { }
+
+        public ViewFamily ViewFamily { get; set; }
+    }
+
+    /// <summary>
+    /// Holds up to four elevations around its origin: index 0 looks along +X, and each next index
+    /// a quarter turn counterclockwise. RotateElement turns them all.
+    /// </summary>
+    public class ElevationMarker : Element
+    {
+        private XYZ _origem = XYZ.Zero;
+        private int _escala;
+        private ElementId _tipo = ElementId.InvalidElementId;
+        internal Dictionary<int, ViewSection> Vistas { get; } = new();
+
+        public ElevationMarker(Document document) : base(document) { }
+
+        public static ElevationMarker CreateElevationMarker(Document document, ElementId viewFamilyTypeId, XYZ origin, int initialViewScale) =>
+            new(document) { _origem = origin, _escala = initialViewScale, _tipo = viewFamilyTypeId };
+
+        public ViewSection CreateElevation(Document document, ElementId viewPlanId, int index)
+        {
+            if (Vistas.ContainsKey(index) || index is < 0 or > 3)
+                throw new Autodesk.Revit.Exceptions.ArgumentException("The index is occupied or out of range.");
+            var olhando = Transform.CreateRotationAtPoint(XYZ.BasisZ, index * Math.PI / 2, XYZ.Zero).OfVector(XYZ.BasisX);
+            var direcao = olhando.Negate();
+            var vista = new ViewSection(document)
+            {
+                ViewType = ViewType.Elevation, TypeId = _tipo, Scale = _escala,
+                CropBox = new BoundingBoxXYZ
+                {
+                    Transform = new Transform { Origin = _origem, BasisX = XYZ.BasisZ.CrossProduct(direcao), BasisY = XYZ.BasisZ, BasisZ = direcao },
+                },
+            };
+            Vistas[index] = vista;
+            return vista;
+        }
+    }
+
+    public static class ElementTransformUtils
+    {
+        /// <summary>Turns an elevation marker, with the elevations it holds.</summary>
+        public static void RotateElement(Document document, ElementId elementId, Line axis, double angle)
+        {
+            var giro = Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin);
+            foreach (var vista in ((ElevationMarker)document.GetElement(elementId)!).Vistas.Values)
+            {
+                var t = vista.CropBox!.Transform;
+                vista.CropBox.Transform = new Transform
+                {
+                    Origin = giro.OfPoint(t.Origin), BasisX = giro.OfVector(t.BasisX),
+                    BasisY = giro.OfVector(t.BasisY), BasisZ = giro.OfVector(t.BasisZ),
+                };
+            }
+        }
+    }
+
+    public class Phase : Element
+    {
+        public Phase(Document document) : base(document) { }
     }
 
     public class ViewSheet : View
