@@ -17,6 +17,10 @@ public class App : IExternalApplication
     /// <summary>Os botões, painel a painel, na ordem dos ícones.</summary>
     private static readonly (string Painel, Icone Icone, Type Comando, string Rotulo)[] Botoes =
     {
+        ("Cotas e PDF", Icone.CotarPlanta, typeof(CotarPlanta), "Cotar Planta"),
+        ("Cotas e PDF", Icone.CotarSelecao, typeof(CotarSelecao), "Cota por Seleção"),
+        ("Cotas e PDF", Icone.CotarEmMassa, typeof(CotarEmMassa), "Cotar em Massa"),
+        ("Cotas e PDF", Icone.CotarCortes, typeof(CotarCortes), "Cotar Cortes e Elevações"),
         ("Cotas e PDF", Icone.ModelarPdf, typeof(ModelarPdf), "Modelar do PDF"),
         ("Modelo", Icone.PisoAutomatico, typeof(PisoAutomatico), "Piso Automático"),
         ("Modelo", Icone.ForroAutomatico, typeof(ForroAutomatico), "Forro Automático"),

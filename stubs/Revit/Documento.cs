@@ -132,6 +132,7 @@ namespace Autodesk.Revit.DB
         OST_Floors = -2000032,
         OST_Ceilings = -2000038,
         OST_Rooms = -2000160,
+        OST_Roofs = -2000035,
         OST_TitleBlocks = -2000280,
         OST_VolumeOfInterest = -2006000,
     }
@@ -157,6 +158,7 @@ namespace Autodesk.Revit.DB
         WALL_USER_HEIGHT_PARAM = -1001300,
         VIEW_PHASE = -1012101,
         VIEWER_VOLUME_OF_INTEREST_CROP = -1006910,
+        DIM_STYLE_DIM_LINE_SNAP_DIST = -1006925,
         SHEET_WIDTH = -1010106,
         SHEET_HEIGHT = -1010105,
         VIEW_SCALE = -1005500,

@@ -103,6 +103,7 @@ namespace Autodesk.Revit.DB
 
     public class Options
     {
+        public bool ComputeReferences { get; set; }
     }
 
     /// <summary>The geometry of an element: here, the curves a test gives it.</summary>

@@ -8,6 +8,10 @@ internal static class ModeloRevit
 {
     public const double Pe = 0.3048;
 
+    public static double Pes(double metros) => metros / Pe;
+
+    public static XYZ Ponto(double x, double y, double z = 0) => new(Pes(x), Pes(y), Pes(z));
+
     public static Room Ambiente(Document doc, string numero, string nome, double larguraM, double comprimentoM,
         double peDireitoM = 2.7)
     {

@@ -2,14 +2,12 @@ using Autodesk.Revit.DB;
 using TorvoVik.Comandos;
 using TorvoVik.Modelo;
 using Xunit;
+using static TorvoVik.Tests.ModeloRevit;
 
 namespace TorvoVik.Tests;
 
 public class VistasTests
 {
-    private static double Pes(double metros) => metros / ModeloRevit.Pe;
-
-    private static XYZ Ponto(double x, double y, double z = 0) => new(Pes(x), Pes(y), Pes(z));
 
     /// <summary>A 15 cm wall, 3 m high, between two points given in metres.</summary>
     private static Wall Parede(Document doc, Level nivel, double x0, double y0, double x1, double y1)
