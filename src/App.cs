@@ -33,6 +33,8 @@ public class App : IExternalApplication
         ("Pranchas", Icone.CriarPranchas, typeof(CriarPranchas), "Criar Pranchas"),
         ("Pranchas", Icone.MontarPranchas, typeof(MontarPranchas), "Montar Pranchas"),
         ("Pranchas", Icone.PublicarPranchas, typeof(PublicarPranchas), "Publicar Pranchas"),
+        ("Tabelas", Icone.GerarTabelas, typeof(GerarTabelas), "Gerar Tabelas"),
+        ("Tabelas", Icone.ExportarTabelas, typeof(ExportarTabelas), "Exportar Tabelas"),
         ("Conta", Icone.RenomearEsquadrias, typeof(RenomearEsquadrias), "Renomear Esquadrias"),
         ("Conta", Icone.Auditoria, typeof(AuditoriaModelo), "Auditoria"),
         ("Conta", Icone.LimparProjeto, typeof(LimparProjeto), "Limpar Projeto"),

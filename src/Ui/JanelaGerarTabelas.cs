@@ -99,7 +99,7 @@ namespace TorvoVik.Ui
                     aba.Checked += (_, _) => Resumir(cabeca, doGrupo);
                     aba.Unchecked += (_, _) => Resumir(cabeca, doGrupo);
                     doGrupo.Add(aba);
-                    _tabelas.Add((tipo.Chave, aba));
+                    _tabelas.Add((tipo.Id, aba));
                     conteudo.Children.Add(aba);
                 }
 

@@ -11,6 +11,9 @@ namespace Autodesk.Revit.DB
         /// <summary>The id of a category.</summary>
         public ElementId(BuiltInCategory builtInCategory) => Value = (long)builtInCategory;
 
+        /// <summary>The id of a built-in parameter.</summary>
+        public ElementId(BuiltInParameter builtInParameter) => Value = (long)builtInParameter;
+
         public long Value { get; }
 
         public bool Equals(ElementId? other) => other is not null && other.Value == Value;
@@ -134,6 +137,7 @@ namespace Autodesk.Revit.DB
         OST_Rooms = -2000160,
         OST_Roofs = -2000035,
         OST_TitleBlocks = -2000280,
+        OST_GenericModel = -2000151,
         OST_VolumeOfInterest = -2006000,
     }
 
@@ -159,6 +163,45 @@ namespace Autodesk.Revit.DB
         VIEW_PHASE = -1012101,
         VIEWER_VOLUME_OF_INTEREST_CROP = -1006910,
         DIM_STYLE_DIM_LINE_SNAP_DIST = -1006925,
+        ROOM_NUMBER = -1100001,
+        ROOM_LEVEL_NAME = -1100002,
+        ROOM_AREA = -1100003,
+        ROOM_VOLUME = -1100004,
+        ROOM_PERIMETER = -1100005,
+        ROOM_HEIGHT = -1100006,
+        ELEM_TYPE_PARAM = -1100007,
+        ELEM_FAMILY_PARAM = -1100008,
+        ELEM_CATEGORY_PARAM = -1100009,
+        WALL_ATTR_WIDTH_PARAM = -1100010,
+        CURVE_ELEM_LENGTH = -1100011,
+        HOST_AREA_COMPUTED = -1100012,
+        WALL_HEIGHT_TYPE = -1100013,
+        RBS_CURVE_SURFACE_AREA = -1100014,
+        RBS_CURVE_VOLUME = -1100015,
+        ROOF_SLOPE = -1100016,
+        DOOR_NUMBER = -1100017,
+        WINDOW_NUMBER = -1100018,
+        GEOM_LEVEL_ELEV = -1100019,
+        ELEM_LEVEL_PARAM = -1100020,
+        HOST_VOLUME_COMPUTED = -1100021,
+        WALL_KEY_REF_PARAM = -1100022,
+        WALL_TOP_OFFSET = -1100023,
+        WALL_BASE_OFFSET = -1100024,
+        WALL_TOP_IS_ATTACHED = -1100025,
+        WALL_BASE_IS_ATTACHED = -1100026,
+        WALL_HEIGHT_PARAM = -1100027,
+        ROOF_LEVEL_PARAM = -1100028,
+        HOST_STRUCTURAL_MATERIAL_PARAM = -1100029,
+        SURFACE_COST = -1100030,
+        FAMILY_LEVEL_PARAM = -1100031,
+        WALL_BASE_CONSTRAINT = -1100032,
+        FAMILY_BASE_LEVEL_PARAM = -1100033,
+        LEVEL_PARAM = -1100034,
+        ROOF_BASE_LEVEL_PARAM = -1100035,
+        ROOF_CONSTRAINT_LEVEL_PARAM = -1100036,
+        TEXT_SIZE = -1100037,
+        SCHEDULE_GRAPHIC_APPERANCE = -1100038,
+        PHASE_DEMOLISHED = -1100039,
         SHEET_WIDTH = -1010106,
         SHEET_HEIGHT = -1010105,
         VIEW_SCALE = -1005500,

@@ -158,7 +158,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Towards the viewer.</summary>
         public XYZ ViewDirection => CropBox?.Transform.BasisZ ?? XYZ.BasisZ;
         /// <summary>The template parameters a template leaves to its views; the others it controls.</summary>
-        public List<ElementId> NonControlledTemplateParameterIds { get; } = new();
+        public List<ElementId> NonControlledTemplateParameterIds { get; private set; } = new();
 
         /// <summary>The view's size on paper, in feet: its crop box at its scale.</summary>
         public virtual BoundingBoxUV Outline => CropBox is null
@@ -173,8 +173,31 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> GetNonControlledTemplateParameterIds() => NonControlledTemplateParameterIds.ToList();
 
+        /// <summary>What a template can control: the view's own parameters.</summary>
+        public ICollection<ElementId> GetTemplateParameterIds() => BuiltInParameters.Keys.Select(p => new ElementId(p)).ToList();
+
+        public void SetNonControlledTemplateParameterIds(ICollection<ElementId> newSet)
+        {
+            NonControlledTemplateParameterIds.Clear();
+            NonControlledTemplateParameterIds.AddRange(newSet);
+        }
+
+        /// <summary>A copy of the view, named as Revit names it.</summary>
+        public ElementId Duplicate(ViewDuplicateOption duplicateOption)
+        {
+            var copia = (View)Copiar();
+            copia.Name = Name + " Copy 1";
+            copia.NonControlledTemplateParameterIds = NonControlledTemplateParameterIds.ToList();
+            copia.Overrides = new(Overrides);
+            copia.DepoisDeCopiar();
+            return copia.Id;
+        }
+
+        /// <summary>What a copy must not share with its original.</summary>
+        private protected virtual void DepoisDeCopiar() { }
+
         /// <summary>What the view draws differently, by element and by category.</summary>
-        public Dictionary<ElementId, OverrideGraphicSettings> Overrides { get; } = new();
+        public Dictionary<ElementId, OverrideGraphicSettings> Overrides { get; private set; } = new();
 
         public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings overrideGraphicSettings) =>
             Overrides[elementId] = overrideGraphicSettings;

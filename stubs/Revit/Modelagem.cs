@@ -4,7 +4,7 @@ using System.IO;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ElementTypeGroup { FloorType, CeilingType, LinearDimensionType }
+    public enum ElementTypeGroup { FloorType, CeilingType, LinearDimensionType, TextNoteType }
 
     public abstract class Location
     {
