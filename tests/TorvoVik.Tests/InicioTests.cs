@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Xml.Linq;
 using Autodesk.Revit.UI;
 using Xunit;
@@ -17,5 +18,17 @@ public class InicioTests
         Assert.NotNull(classe);
         Assert.True(typeof(IExternalApplication).IsAssignableFrom(classe));
         Assert.NotNull(classe!.GetConstructor(Type.EmptyTypes));
+    }
+
+    [Fact]
+    public void Fita_UmBotaoPorIcone_CadaUmUmComandoQueORevitConsegueCriar()
+    {
+        var botoes = ((System.Collections.IEnumerable)typeof(App).GetField("Botoes", BindingFlags.NonPublic | BindingFlags.Static)!
+            .GetValue(null)!).Cast<System.Runtime.CompilerServices.ITuple>()
+            .Select(b => (Icone: (TorvoVik.Ui.Icone)b[1]!, Comando: (Type)b[2]!)).ToList();
+
+        Assert.Equal(Enum.GetValues<TorvoVik.Ui.Icone>().Where(i => i != TorvoVik.Ui.Icone.Logo), botoes.Select(b => b.Icone));
+        Assert.All(botoes, b => Assert.True(typeof(IExternalCommand).IsAssignableFrom(b.Comando) && !b.Comando.IsAbstract
+            && b.Comando.GetConstructor(Type.EmptyTypes) != null, b.Comando.Name));
     }
 }
