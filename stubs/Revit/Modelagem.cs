@@ -1,5 +1,5 @@
-// Stand-in for Revit's API (RevitAPI.dll): walls, floors, ceilings and family placement. Each
-// creation call adds an element that holds what it was given.
+// Stand-in for Revit's API (RevitAPI.dll): walls, floors, ceilings, family placement and family
+// files, colours and view overrides. Each creation call adds an element that holds what it was given.
 using System.IO;
 
 namespace Autodesk.Revit.DB
