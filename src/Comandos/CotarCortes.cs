@@ -16,9 +16,6 @@ namespace TorvoVik.Comandos;
 [Regeneration(RegenerationOption.Manual)]
 public class CotarCortes : ComandoPago
 {
-    /// <summary>Folga para dizer que duas alturas são a mesma (1 cm).</summary>
-    private const double Tolerancia = 0.01 / 0.3048;
-
     /// <summary>O que a janela pediu.</summary>
     internal sealed record Escolhas(bool Esquerda, bool Direita, bool Paredes, bool Geral,
         bool ElevacaoDePonto, bool Ambientes, bool Esquadrias);
@@ -117,9 +114,7 @@ public class CotarCortes : ComandoPago
                 .SelectMany(s => s.Faces.OfType<PlanarFace>()).Where(f => f.FaceNormal.Z > 0.99)
                 .Select(f => (f.Reference, f.Origin.Z)));
         }
-        var cadeia = new List<(Reference Ref, double Altura)>();
-        foreach (var h in horizontais.Where(h => !double.IsNaN(h.Altura)).OrderBy(h => h.Altura))
-            if (cadeia.Count == 0 || h.Altura - cadeia[^1].Altura > Tolerancia) cadeia.Add(h);
+        var cadeia = CotarPlanta.Distintas(horizontais.Where(h => !double.IsNaN(h.Altura)));
 
         if ((escolhas.Paredes || escolhas.Geral) && cadeia.Count < 2)
             avisos.Add(corte ? "o corte não atravessa pisos, lajes nem paredes." : "a elevação não mostra pisos, lajes nem paredes.");
@@ -133,20 +128,11 @@ public class CotarCortes : ComandoPago
             {
                 if (!lado) continue;
                 double sentido = borda < esquerda ? -1 : 1, x = borda;
-                foreach (var refs in new[] { escolhas.Paredes ? cadeia : null, escolhas.Geral ? new List<(Reference Ref, double Altura)> { cadeia[0], cadeia[^1] } : null })
+                foreach (var refs in new[] { escolhas.Paredes ? cadeia : null, escolhas.Geral ? [cadeia[0], cadeia[^1]] : null })
                 {
                     if (refs == null) continue;
-                    var array = new ReferenceArray();
-                    foreach (var (referencia, _) in refs) array.Append(referencia);
-                    try
-                    {
-                        doc.Create.NewDimension(vista, Line.CreateBound(Ponto(x, refs[0].Altura), Ponto(x, refs[^1].Altura)), array);
-                        cotas++;
-                    }
-                    catch (Exception ex)
-                    {
-                        avisos.Add(ex.Message);
-                    }
+                    var linha = Line.CreateBound(Ponto(x, refs[0].Pos), Ponto(x, refs[^1].Pos));
+                    if (CotarPlanta.NovaCota(doc, vista, linha, refs.Select(h => h.Ref), avisos)) cotas++;
                     x += sentido * passo;
                 }
             }
@@ -169,8 +155,7 @@ public class CotarCortes : ComandoPago
         {
             foreach (Room ambiente in new FilteredElementCollector(doc, vista.Id).OfType<Room>())
             {
-                var pontos = ambiente.GetBoundarySegments(new SpatialElementBoundaryOptions())
-                    .SelectMany(l => l).Select(s => s.GetCurve().GetEndPoint(0)).ToList();
+                var pontos = CotarPlanta.Contorno(ambiente);
                 if (!Mostra(pontos)) continue;
                 // The tag goes where the cut crosses the room, in the room's plan coordinates.
                 var (x0, x1) = Faixa(pontos, eixos.BasisX);

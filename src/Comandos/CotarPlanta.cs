@@ -103,17 +103,7 @@ public class CotarPlanta : ComandoPago
             var linha = aoLongoDeU
                 ? Line.CreateBound(Ponto(de, cruzado), Ponto(ate, cruzado))
                 : Line.CreateBound(Ponto(cruzado, de), Ponto(cruzado, ate));
-            var array = new ReferenceArray();
-            foreach (var (referencia, _) in lista) array.Append(referencia);
-            try
-            {
-                doc.Create.NewDimension(vista, linha, array);
-                r.Cotas++;
-            }
-            catch (Exception ex)
-            {
-                r.Avisos.Add(ex.Message);
-            }
+            if (NovaCota(doc, vista, linha, lista.Select(l => l.Ref), r.Avisos)) r.Cotas++;
         }
 
         // The building's extents in the view: the outer faces of its walls.
@@ -233,15 +223,36 @@ public class CotarPlanta : ComandoPago
     /// <summary>A extensão do ambiente na vista, pelos pontos do seu contorno.</summary>
     private static (double U0, double U1, double V0, double V1)? Extensao(Room ambiente, XYZ direita, XYZ cima)
     {
-        var pontos = ambiente.GetBoundarySegments(new SpatialElementBoundaryOptions())
-            .SelectMany(l => l).Select(s => s.GetCurve().GetEndPoint(0)).ToList();
+        var pontos = Contorno(ambiente);
         if (pontos.Count == 0) return null;
         return (pontos.Min(p => p.DotProduct(direita)), pontos.Max(p => p.DotProduct(direita)),
             pontos.Min(p => p.DotProduct(cima)), pontos.Max(p => p.DotProduct(cima)));
     }
 
+    /// <summary>Os pontos do contorno do ambiente, um por segmento.</summary>
+    internal static List<XYZ> Contorno(Room ambiente) =>
+        ambiente.GetBoundarySegments(new SpatialElementBoundaryOptions())
+            .SelectMany(l => l).Select(s => s.GetCurve().GetEndPoint(0)).ToList();
+
+    /// <summary>A cota das referências ao longo da linha; a que o Revit recusa vira aviso.</summary>
+    internal static bool NovaCota(Document doc, View vista, Line linha, IEnumerable<Reference> referencias, List<string> avisos)
+    {
+        var array = new ReferenceArray();
+        foreach (Reference referencia in referencias) array.Append(referencia);
+        try
+        {
+            doc.Create.NewDimension(vista, linha, array);
+            return true;
+        }
+        catch (Exception ex)
+        {
+            avisos.Add(ex.Message);
+            return false;
+        }
+    }
+
     /// <summary>Em ordem, sem duas referências no mesmo lugar.</summary>
-    private static List<(Reference Ref, double Pos)> Distintas(IEnumerable<(Reference Ref, double Pos)> referencias)
+    internal static List<(Reference Ref, double Pos)> Distintas(IEnumerable<(Reference Ref, double Pos)> referencias)
     {
         var lista = new List<(Reference Ref, double Pos)>();
         foreach (var r in referencias.OrderBy(r => r.Pos))
