@@ -80,9 +80,10 @@ public class CotarCortes : ComandoPago
         // Within the crop's width and, in a section, on both sides of the cut plane.
         bool Mostra(IReadOnlyCollection<XYZ> pontos)
         {
+            if (pontos.Count == 0) return false;
             var (x0, x1) = Faixa(pontos, eixos.BasisX);
             var (z0, z1) = Faixa(pontos, eixos.BasisZ);
-            return pontos.Count > 0 && x1 > recorte.Min.X && x0 < recorte.Max.X && (!corte || (z0 <= plano && z1 >= plano));
+            return x1 > recorte.Min.X && x0 < recorte.Max.X && (!corte || (z0 <= plano && z1 >= plano));
         }
         // A point on the view's plane, at x along the view and at a height.
         XYZ Ponto(double x, double altura) =>
@@ -90,7 +91,7 @@ public class CotarCortes : ComandoPago
         double Altura(Element elemento, Reference referencia) =>
             (elemento.GetGeometryObjectFromReference(referencia) as PlanarFace)?.Origin.Z ?? double.NaN;
 
-        var elementos = new FilteredElementCollector(doc, vista.Id)
+        var elementos = new FilteredElementCollector(doc, vista.Id).WhereElementIsNotElementType()
             .Where(e => e.get_BoundingBox(null) is { } caixa && Mostra(Cantos(caixa))).ToList();
         var paredes = elementos.OfType<Wall>().ToList();
 
@@ -153,7 +154,7 @@ public class CotarCortes : ComandoPago
 
         if (escolhas.Ambientes && corte)
         {
-            foreach (Room ambiente in new FilteredElementCollector(doc, vista.Id).OfType<Room>())
+            foreach (Room ambiente in new FilteredElementCollector(doc, vista.Id).OfCategory(BuiltInCategory.OST_Rooms).OfType<Room>())
             {
                 var pontos = CotarPlanta.Contorno(ambiente);
                 if (!Mostra(pontos)) continue;

@@ -24,7 +24,11 @@ public class CriarCortes : VistasDosBlocos
         XYZ aoLongo = chave == "longitudinal" ? regiao.EixoX : regiao.EixoY;
         // The section runs along the axis with Z up and looks along -(axis × Z), cut through the
         // block's centre (Max.Z = 0) and as deep as the block goes.
-        var eixos = new Transform { Origin = Centro(regiao), BasisX = aoLongo, BasisY = XYZ.BasisZ, BasisZ = aoLongo.CrossProduct(XYZ.BasisZ) };
+        Transform eixos = Transform.Identity;
+        eixos.Origin = Centro(regiao);
+        eixos.BasisX = aoLongo;
+        eixos.BasisY = XYZ.BasisZ;
+        eixos.BasisZ = aoLongo.CrossProduct(XYZ.BasisZ);
         BoundingBoxXYZ caixa = Envolver(regiao, eixos);
         caixa.Max = new XYZ(caixa.Max.X, caixa.Max.Y, 0);
         return ViewSection.CreateSection(doc, tipo.Id, caixa);

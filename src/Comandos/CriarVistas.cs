@@ -113,7 +113,7 @@ public class CriarVistas : ComandoPago
 
         if (tipo.Fase != "(padrão)")
         {
-            var fase = doc.Phases.FirstOrDefault(f => f.Name == tipo.Fase);
+            var fase = doc.Phases.Cast<Phase>().FirstOrDefault(f => f.Name == tipo.Fase);
             if (fase != null)
                 vista.get_Parameter(BuiltInParameter.VIEW_PHASE)?.Set(fase.Id);
             else

@@ -56,8 +56,8 @@ public class GerarTabelas : ComandoPago
         t.Start();
         foreach (TipoTabela tipo in tipos)
         {
-            // Only the category kinds split per level; summaries and copies are one table each.
-            List<Level?> porNivel = tipo.CategoriasRevit.Count > 0 && niveis.Count > 0 ? [.. niveis] : [null];
+            // Only the category kinds with a level field split per level; the others are one table each.
+            List<Level?> porNivel = tipo.CategoriasRevit.Count > 0 && tipo.ClassificarCampo.Length > 0 && niveis.Count > 0 ? [.. niveis] : [null];
             foreach (Level? nivel in porNivel)
             {
                 string nome = Nome(prefixo, tipo, nivel);

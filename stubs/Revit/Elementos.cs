@@ -264,13 +264,15 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The index is occupied or out of range.");
             var olhando = Transform.CreateRotationAtPoint(XYZ.BasisZ, index * Math.PI / 2, XYZ.Zero).OfVector(XYZ.BasisX);
             var direcao = olhando.Negate();
+            var eixos = Transform.Identity;
+            eixos.Origin = _origem;
+            eixos.BasisX = XYZ.BasisZ.CrossProduct(direcao);
+            eixos.BasisY = XYZ.BasisZ;
+            eixos.BasisZ = direcao;
             var vista = new ViewSection(document)
             {
                 ViewType = ViewType.Elevation, TypeId = _tipo, Scale = _escala,
-                CropBox = new BoundingBoxXYZ
-                {
-                    Transform = new Transform { Origin = _origem, BasisX = XYZ.BasisZ.CrossProduct(direcao), BasisY = XYZ.BasisZ, BasisZ = direcao },
-                },
+                CropBox = new BoundingBoxXYZ { Transform = eixos },
             };
             Vistas[index] = vista;
             return vista;
@@ -286,11 +288,12 @@ namespace Autodesk.Revit.DB
             foreach (var vista in ((ElevationMarker)document.GetElement(elementId)!).Vistas.Values)
             {
                 var t = vista.CropBox!.Transform;
-                vista.CropBox.Transform = new Transform
-                {
-                    Origin = giro.OfPoint(t.Origin), BasisX = giro.OfVector(t.BasisX),
-                    BasisY = giro.OfVector(t.BasisY), BasisZ = giro.OfVector(t.BasisZ),
-                };
+                var girado = Transform.Identity;
+                girado.Origin = giro.OfPoint(t.Origin);
+                girado.BasisX = giro.OfVector(t.BasisX);
+                girado.BasisY = giro.OfVector(t.BasisY);
+                girado.BasisZ = giro.OfVector(t.BasisZ);
+                vista.CropBox.Transform = girado;
             }
         }
     }
@@ -298,6 +301,16 @@ namespace Autodesk.Revit.DB
     public class Phase : Element
     {
         public Phase(Document document) : base(document) { }
+    }
+
+    /// <summary>The project's phases; as in Revit, enumerable only as a plain IEnumerable.</summary>
+    public class PhaseArray : System.Collections.IEnumerable
+    {
+        private readonly List<Phase> _fases;
+
+        internal PhaseArray(IEnumerable<Phase> fases) => _fases = fases.ToList();
+
+        public System.Collections.IEnumerator GetEnumerator() => _fases.GetEnumerator();
     }
 
     public class ViewSheet : View

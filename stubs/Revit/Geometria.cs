@@ -76,6 +76,8 @@ namespace Autodesk.Revit.DB
     /// <summary>An origin and three axes: a point's coordinates in them become model coordinates.</summary>
     public class Transform
     {
+        private Transform() { }
+
         public static Transform Identity => new();
 
         public XYZ Origin { get; set; } = XYZ.Zero;

@@ -46,6 +46,8 @@ namespace Autodesk.Revit.DB
 
         public TableCellStyleOverrideOptions GetCellStyleOverrideOptions() => _opcoes;
         public void SetCellStyleOverrideOptions(TableCellStyleOverrideOptions options) => _opcoes = options;
+
+        internal TableCellStyle Copia() => new() { BackgroundColor = BackgroundColor, _opcoes = new() { BackgroundColor = _opcoes.BackgroundColor } };
     }
 
     public class ScheduleField
@@ -69,6 +71,14 @@ namespace Autodesk.Revit.DB
 
         public TableCellStyle GetStyle() => _estilo;
         public void SetStyle(TableCellStyle style) => _estilo = style;
+
+        /// <summary>The field of a copied schedule: its own, with a style of its own.</summary>
+        internal ScheduleField Copia()
+        {
+            var copia = (ScheduleField)MemberwiseClone();
+            copia._estilo = _estilo.Copia();
+            return copia;
+        }
     }
 
     public class ScheduleSortGroupField
@@ -115,8 +125,8 @@ namespace Autodesk.Revit.DB
         /// <summary>The count, and each parameter that the category's elements or their types hold.</summary>
         public IList<SchedulableField> GetSchedulableFields()
         {
-            var elementos = new FilteredElementCollector(_tabela.Document)
-                .Where(e => e is not ElementType && e.Category != null && (CategoryId == ElementId.InvalidElementId || e.Category.Id == CategoryId))
+            var elementos = new FilteredElementCollector(_tabela.Document).WhereElementIsNotElementType()
+                .Where(e => e.Category != null && (CategoryId == ElementId.InvalidElementId || e.Category.Id == CategoryId))
                 .ToList();
             var instancia = elementos.SelectMany(e => e.BuiltInParameters.Keys).Distinct()
                 .Select(p => new SchedulableField(ScheduleFieldType.Instance, new ElementId(p)));
@@ -149,7 +159,7 @@ namespace Autodesk.Revit.DB
 
         internal ScheduleDefinition Copia(ViewSchedule tabela) => new(tabela, CategoryId)
         {
-            _campos = _campos.ToList(), _ordem = _ordem.ToList(), _filtros = _filtros.ToList(),
+            _campos = _campos.Select(c => c.Copia()).ToList(), _ordem = _ordem.ToList(), _filtros = _filtros.ToList(),
             IsItemized = IsItemized, ShowGrandTotal = ShowGrandTotal, ShowGridLines = ShowGridLines,
             ShowTitle = ShowTitle, ShowHeaders = ShowHeaders,
         };

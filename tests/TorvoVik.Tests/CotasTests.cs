@@ -94,6 +94,13 @@ public class CotasTests
     [Fact]
     public void CotarSelecao_CadaRetanguloCotadoAteOEsc()
     {
+        // Only the west and east walls: no room is bounded on both sides by what was selected.
+        var (parcial, plantaParcial, externas) = Casa();
+        var uiParcial = new UIDocument(parcial);
+        uiParcial.Selection.Picks.Enqueue(new List<Element> { externas[1], externas[3] });
+        Assert.Equal(4, CotarSelecao.Cotar(uiParcial, plantaParcial, apenasExternas: false, []));
+        Assert.Equal(new[] { "0.2+7.6+0.2", "0.2+7.6+0.2", "8", "8" }, Cotas(parcial));
+
         var (doc, planta, paredes) = Casa();
         var ui = new UIDocument(doc);
         ui.Selection.Picks.Enqueue(new List<Element> { paredes[4] }.Concat(paredes.Take(4)).Append(planta).ToList());
@@ -113,15 +120,17 @@ public class CotasTests
         var (doc, _, _) = Casa();
         new Floor(doc) { BoundingBox = new BoundingBoxXYZ { Min = Ponto(0, 0, -0.15), Max = Ponto(8, 5, 0) } };
         new Ceiling(doc) { BoundingBox = new BoundingBoxXYZ { Min = Ponto(0.2, 0.2, 2.6), Max = Ponto(7.8, 4.8, 2.62) } };
+        // A room that is not placed: it has no outline, and gets no tag.
+        new Room(doc);
         // Across the house at y = 2.5 m, looking north.
+        var eixos = Transform.Identity;
+        eixos.Origin = Ponto(4, 2.5);
+        eixos.BasisY = XYZ.BasisZ;
+        eixos.BasisZ = XYZ.BasisY.Negate();
         var corte = new ViewSection(doc)
         {
             Scale = 50,
-            CropBox = new BoundingBoxXYZ
-            {
-                Transform = new Transform { Origin = Ponto(4, 2.5), BasisX = XYZ.BasisX, BasisY = XYZ.BasisZ, BasisZ = XYZ.BasisY.Negate() },
-                Min = Ponto(-5, -1, -3), Max = Ponto(5, 4, 0),
-            },
+            CropBox = new BoundingBoxXYZ { Transform = eixos, Min = Ponto(-5, -1, -3), Max = Ponto(5, 4, 0) },
         };
 
         var (cotas, detalhes, avisos) = CotarCortes.CotarVista(doc, corte,

@@ -1,5 +1,7 @@
+using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
 using TorvoVik.Comandos;
 using Xunit;
 
@@ -33,6 +35,30 @@ public class FamiliasTests
         Assert.Null(doc.GetElement(p90.Id));
         Assert.NotNull(doc.GetElement(usada.Id));
         Assert.Equal(new[] { "Outros", "Paredes" }, LimparProjeto.GruposSemUso(doc).Select(g => g.Nome).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void Extrair_SoComponentesEditaveis_EAMarcaColoreELimpa()
+    {
+        var doc = new Document();
+        FamilyInstance Instancia(Family familia) =>
+            new(doc) { Symbol = new FamilySymbol(doc) { Family = familia, Category = Portas }, Category = Portas };
+        var filtro = (ISelectionFilter)Activator.CreateInstance(
+            typeof(ExtrairFamilias).GetNestedType("SoComponentes", BindingFlags.NonPublic)!, nonPublic: true)!;
+        var porta = Instancia(new Family(doc));
+
+        Assert.True(filtro.AllowElement(porta));
+        Assert.False(filtro.AllowElement(new Wall(doc)));
+        Assert.False(filtro.AllowElement(Instancia(new Family(doc) { IsInPlace = true })));
+        Assert.False(filtro.AllowElement(Instancia(new Family(doc) { IsEditable = false })));
+
+        var vista = new ViewPlan(doc);
+        var solido = new FillPatternElement(doc);
+        Ambiente.Chamar(typeof(ExtrairFamilias), "Marcar", doc, vista, porta.Id, true, solido.Id);
+        var marca = vista.Overrides[porta.Id];
+        Assert.Equal(((byte)0x8B, 5, solido.Id), (marca.ProjectionLineColor!.Red, marca.ProjectionLineWeight, marca.SurfaceForegroundPatternId));
+        Ambiente.Chamar(typeof(ExtrairFamilias), "Marcar", doc, vista, porta.Id, false, solido.Id);
+        Assert.Null(vista.Overrides[porta.Id].ProjectionLineColor);
     }
 
     [Fact]

@@ -34,7 +34,7 @@ public class TabelasTests
         var texto = new TextNoteType(doc) { Name = "2,5 mm" };
         texto.BuiltInParameters[BuiltInParameter.TEXT_SIZE] = new Parameter(0.008);
         doc.DefaultElementTypeIds[ElementTypeGroup.TextNoteType] = texto.Id;
-        new ViewSchedule(doc) { Name = "Modelo_Portas_MUP" };
+        new ViewSchedule(doc) { Name = "Modelo_Portas_MUP" }.Definition.AddField(new SchedulableField(ScheduleFieldType.Count, ElementId.InvalidElementId));
         return (doc, terreo, superior);
     }
 
@@ -81,6 +81,9 @@ public class TabelasTests
         Assert.All(criadas, nome => Assert.Equal(modelo.Id, tabelas[nome].ViewTemplateId));
         Assert.Equal(0x1F, campos[0].GetStyle().BackgroundColor!.Red);
         Assert.Contains(new FilteredElementCollector(doc).OfClass(typeof(TextNoteType)), t => t.Name == "TORVOVIK - Tabela 3,5 mm");
+        // The copy has fields of its own: the project's model schedule keeps its look.
+        Assert.Equal(0x1F, tabelas["Reforma - TABELA DE PORTAS"].Definition.GetField(0).GetStyle().BackgroundColor!.Red);
+        Assert.Null(tabelas["Modelo_Portas_MUP"].Definition.GetField(0).GetStyle().BackgroundColor);
     }
 
     [Fact]
@@ -88,19 +91,20 @@ public class TabelasTests
     {
         var (doc, terreo, superior) = Projeto();
         var preferencias = new PreferenciasTabelas { UsarModelo = false };
-        var paredes = new[] { Tipo("paredes") };
+        // A kind with no level field is one table, whatever the levels.
+        var paredes = new[] { Tipo("paredes"), Tipo("demo_outros") };
         long[] niveis = [terreo.Id.Value, superior.Id.Value];
 
-        Assert.Equal(new[] { "TABELA DE PAREDES DE PROJETO - TÉRREO", "TABELA DE PAREDES DE PROJETO - SUPERIOR" },
+        Assert.Equal(new[] { "TABELA DE PAREDES DE PROJETO - TÉRREO", "TABELA DE PAREDES DE PROJETO - SUPERIOR", "TABELA DE OUTROS ELEMENTOS A DEMOLIR" },
             Gerar(doc, paredes, niveis, "", false, preferencias).Criadas);
         var terreoTabela = Tabelas(doc).Single(t => t.Name.EndsWith("TÉRREO"));
         var filtro = terreoTabela.Definition.GetFilter(0);
         Assert.Equal((ScheduleFilterType.Equal, (object)terreo.Id), (filtro.FilterType, filtro.Value!));
         Assert.Equal(0, terreoTabela.Definition.GetSortGroupFieldCount());
 
-        Assert.Equal(2, Gerar(doc, paredes, niveis, "", false, preferencias).Puladas);
+        Assert.Equal(3, Gerar(doc, paredes, niveis, "", false, preferencias).Puladas);
         var refeitas = Gerar(doc, paredes, niveis, "", true, preferencias);
-        Assert.Equal(2, refeitas.Criadas.Count);
+        Assert.Equal(3, refeitas.Criadas.Count);
         Assert.Equal(2, Tabelas(doc).Count(t => t.Name.StartsWith("TABELA DE PAREDES")));
         Assert.Null(doc.GetElement(terreoTabela.Id));
     }
