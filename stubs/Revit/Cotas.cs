@@ -71,8 +71,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Reference> _referencias = new();
 
-        public int Size => _referencias.Count;
-
         public void Append(Reference reference) => _referencias.Add(reference);
 
         public IEnumerator<Reference> GetEnumerator() => _referencias.GetEnumerator();
@@ -94,9 +92,6 @@ namespace Autodesk.Revit.DB
         public ReferenceArray References { get; internal set; } = new();
         /// <summary>The distances between the references, in order along the line.</summary>
         public List<DimensionSegment> Segments { get; internal set; } = new();
-        public int NumberOfSegments => Segments.Count > 1 ? Segments.Count : 0;
-        /// <summary>The measure of a dimension with one segment; null for a chain.</summary>
-        public double? Value => Segments.Count == 1 ? Segments[0].Value : null;
     }
 
     public class SpotDimension : Dimension
@@ -114,7 +109,7 @@ namespace Autodesk.Revit.DB
     }
 
     public enum TagMode { TM_ADDBY_CATEGORY }
-    public enum TagOrientation { Horizontal, Vertical }
+    public enum TagOrientation { Horizontal }
 
     /// <summary>A tag of an element in a view.</summary>
     public class IndependentTag : Element

@@ -63,7 +63,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ Origin => _inicio;
         public XYZ Direction => (_fim - _inicio).Normalize();
-        public double Length => _inicio.DistanceTo(_fim);
 
         public override XYZ GetEndPoint(int index) => index == 0 ? _inicio : _fim;
 

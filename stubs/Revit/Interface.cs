@@ -1,5 +1,5 @@
 // Stand-in for Revit's API (RevitAPIUI.dll and the add-in plumbing): commands, the application
-// that Revit hands to an add-in at start, and a ribbon that records the tab, panels and buttons.
+// that Revit hands to an add-in at start, and a ribbon that records the tab and its panels.
 using System.Windows.Media;
 using Autodesk.Revit.DB;
 
@@ -201,8 +201,6 @@ namespace Autodesk.Revit.UI
             _abas[tabName].Add(painel);
             return painel;
         }
-
-        public List<RibbonPanel> GetRibbonPanels(string tabName) => _abas[tabName].ToList();
     }
 
     public abstract class RibbonItemData
@@ -249,19 +247,10 @@ namespace Autodesk.Revit.UI
 
     public class RibbonPanel
     {
-        private readonly List<RibbonItem> _itens = new();
-
         internal RibbonPanel(string name) => Name = name;
 
         public string Name { get; }
 
-        public RibbonItem AddItem(RibbonItemData itemData)
-        {
-            var item = new PushButton((PushButtonData)itemData);
-            _itens.Add(item);
-            return item;
-        }
-
-        public IList<RibbonItem> GetItems() => _itens.ToList();
+        public RibbonItem AddItem(RibbonItemData itemData) => new PushButton((PushButtonData)itemData);
     }
 }

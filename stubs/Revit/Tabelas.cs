@@ -3,11 +3,11 @@
 // so the cells a schedule shows are the rows a test gives it.
 namespace Autodesk.Revit.DB
 {
-    public enum ViewDuplicateOption { Duplicate, WithDetailing, AsDependent }
+    public enum ViewDuplicateOption { Duplicate }
     public enum ScheduleFieldType { Instance, ElementType, Count }
-    public enum ScheduleHorizontalAlignment { Left, Center, Right }
+    public enum ScheduleHorizontalAlignment { Left, Center }
     public enum ScheduleFieldDisplayType { Standard, Totals }
-    public enum ScheduleFilterType { Equal, NotEqual, HasValue }
+    public enum ScheduleFilterType { Equal, HasValue }
     public enum SectionType { Header, Body }
 
     public class ScheduleFieldId : IEquatable<ScheduleFieldId>
@@ -87,7 +87,6 @@ namespace Autodesk.Revit.DB
 
         public ScheduleFieldId FieldId { get; }
         public bool ShowHeader { get; set; }
-        public bool ShowFooter { get; set; }
     }
 
     public class ScheduleFilter
@@ -142,9 +141,6 @@ namespace Autodesk.Revit.DB
             _campos.Add(campo);
             return campo;
         }
-
-        public ScheduleField AddField(ScheduleFieldType fieldType) =>
-            AddField(new SchedulableField(fieldType, ElementId.InvalidElementId));
 
         public int GetFieldCount() => _campos.Count;
         public ScheduleField GetField(int index) => _campos[index];
