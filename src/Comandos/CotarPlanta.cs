@@ -147,13 +147,13 @@ public class CotarPlanta : ComandoPago
             foreach (var c in ambientes)
             {
                 double uc = (c.U0 + c.U1) / 2, vc = (c.V0 + c.V1) / 2;
-                foreach (var (aoLongoDeU, cruzado, de, ate) in new[] { (true, vc, c.U0, c.U1), (false, uc, c.V0, c.V1) })
+                foreach (var (aoLongoDeU, cruzado, centro, de, ate) in new[] { (true, vc, uc, c.U0, c.U1), (false, uc, vc, c.V0, c.V1) })
                 {
                     // The clear span: the nearest wall face on each side of the room's centre, drawn
                     // only when both stand where the room's outline is (both sides were selected).
                     var faces = Cruzadas(aoLongoDeU, cruzado);
-                    var antes = faces.Where(f => f.Pos < (de + ate) / 2).ToList();
-                    var depois = faces.Where(f => f.Pos > (de + ate) / 2).ToList();
+                    var antes = faces.Where(f => f.Pos < centro).ToList();
+                    var depois = faces.Where(f => f.Pos > centro).ToList();
                     if (antes.Count > 0 && depois.Count > 0 && Math.Abs(antes[^1].Pos - de) < Tolerancia && Math.Abs(depois[0].Pos - ate) < Tolerancia)
                         Cotar(aoLongoDeU, cruzado, new[] { antes[^1], depois[0] });
                 }
