@@ -291,7 +291,9 @@ public class CriarPranchas : ComandoPago
             // The title block must be regenerated before its bounding box can be read.
             doc.Regenerate();
 
-            CalcularAreaUtil(_prancha);
+            // A sheet with no room for views is given back before the error reaches the view.
+            try { CalcularAreaUtil(_prancha); }
+            catch (Exception) { _nomesNaPrancha.Clear(); FecharPrancha(); throw; }
             _x = _minX;
             _y = _maxY;
             _alturaLinha = 0;
@@ -426,8 +428,8 @@ public class CriarPranchas : ComandoPago
                     break;
             }
 
-            // This is thrown from AbrirPrancha during Adicionar, so it becomes a warning for that
-            // view.
+            // This is thrown from AbrirPrancha during Adicionar, which deletes the sheet, so it
+            // becomes a warning for that view.
             if (_maxX <= _minX || _maxY <= _minY)
                 throw new InvalidOperationException(
                     "A margem e a faixa do carimbo ocupam a prancha inteira. Diminua esses valores.");

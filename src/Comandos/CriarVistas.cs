@@ -27,7 +27,7 @@ public class CriarVistas : ComandoPago
         var niveis = new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>().OrderBy(n => n.Elevation).ToList();
         var caixas = RegiaoBloco.CaixasDeEscopo(doc);
         var janela = new JanelaCriarVistas(
-            tipos.Select(t => (t.Nome, $"{t.Categoria} · {t.PadraoNome}", t.UsaNivel)).ToList(),
+            tipos.Select(t => (t.Nome, $"{t.Categoria} · {t.PadraoNome}", !t.UsaNivel)).ToList(),
             niveis.Select(n => (n.Id.Value, n.Name)).ToList(),
             caixas.Select(c => (c.Id.Value, c.Name)).ToList());
         if (janela.ShowDialog() != true) return Result.Cancelled;

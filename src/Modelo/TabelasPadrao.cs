@@ -48,7 +48,7 @@ namespace TorvoVik.Modelo
         {
             BuiltInParameter.HOST_AREA_COMPUTED,
             BuiltInParameter.RBS_CURVE_SURFACE_AREA,
-            BuiltInParameter.RBS_CURVE_VOLUME,
+            BuiltInParameter.HOST_VOLUME_COMPUTED,
             BuiltInParameter.ELEM_TYPE_PARAM, BuiltInParameter.ROOM_LEVEL_NAME
         };
 
@@ -120,7 +120,7 @@ namespace TorvoVik.Modelo
         public static readonly HashSet<BuiltInParameter> CamposSomados = new HashSet<BuiltInParameter>
         {
             BuiltInParameter.ROOM_AREA, BuiltInParameter.ROOM_VOLUME,
-            BuiltInParameter.ROOM_PERIMETER, BuiltInParameter.WALL_ATTR_WIDTH_PARAM,
+            BuiltInParameter.ROOM_PERIMETER,
             BuiltInParameter.CURVE_ELEM_LENGTH,
             BuiltInParameter.HOST_AREA_COMPUTED,
             BuiltInParameter.RBS_CURVE_SURFACE_AREA, BuiltInParameter.RBS_CURVE_VOLUME,

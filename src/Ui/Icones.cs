@@ -114,7 +114,7 @@ public static class Icones
         [
             new Traco(G("M2.5 17.5 L11.5 8.5 L21.5 18.5"), Tinta.Base),
             new Traco(G("M2.5 17.5 V20.5 M10.2 7.2 V20.5"), Tinta.Suave),
-            new Traco(G("M11.5 8.5 V20.5 M16.8 13.3 H20.6 M18.7 11.4 V15.2"), Tinta.PreenchidoDestaque)
+            new Traco(G("M11.5 8.5 V20.5 M16.8 13.3 H20.6 M18.7 11.4 V15.2"), Tinta.Destaque)
         ],
         [Icone.Padroes] =
         [
@@ -173,7 +173,7 @@ public static class Icones
         [
             new Traco(G("M8.5 9 V18.5 M12 9 V18.5 M15.5 9 V18.5"), Tinta.Base),
             new Traco(G("M4.5 5.5 H19.5 M9.5 5.5 V4.3 H14.5 V5.5 M6.3 9 H17.7 L17.1 20.1 H6.9 Z"), Tinta.Suave),
-            new Traco(G("M14.5 10.8 L20.7 16.4 M16.8 17.5 L20.7 13.6"), Tinta.PreenchidoDestaque)
+            new Traco(G("M14.5 10.8 L20.7 16.4 M16.8 17.5 L20.7 13.6"), Tinta.Destaque)
         ],
         [Icone.VerificarNormas] =
         [

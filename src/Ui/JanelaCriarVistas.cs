@@ -69,7 +69,7 @@ public class JanelaCriarVistas : JanelaMelvevex
         NiveisSelecionados = Indices(_niveis).Select(i => _dadosNiveis[i].IdVista).ToList();
         CaixasSelecionadas = Indices(_caixas).Select(i => _dadosCaixas[i].IdVista).ToList();
 
-        bool algumPlanta = TiposSelecionados.Any(i => _dadosTipos[i].Usa3D);
+        bool algumPlanta = TiposSelecionados.Any(i => !_dadosTipos[i].Usa3D);
         // The type check runs first, so the level message only appears once at least one type is
         // checked. Scope boxes are never required.
         string? aviso = TiposSelecionados.Count == 0 ? "Marque pelo menos um tipo de vista."

@@ -105,10 +105,10 @@ namespace TorvoVik.Ui
 
                 cabeca.Click += (_, _) =>
                 {
-                    // A click on the indeterminate header (null) or on an unchecked header that
-                    // WPF just cycled to checked both mean "mark all"; only a header that became
-                    // unchecked clears the group.
-                    var marcar = cabeca.IsChecked != false;
+                    // WPF has already cycled the header when Click fires, so the group's own boxes
+                    // decide: any unchecked table means "mark all"; only a fully checked group is
+                    // cleared.
+                    var marcar = doGrupo.Any(c => c.IsChecked != true);
                     cabeca.IsChecked = marcar;
                     // Each change fires Checked/Unchecked on the children, which calls Resumir
                     // again; it ends with the same state set here.

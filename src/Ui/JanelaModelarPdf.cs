@@ -41,6 +41,8 @@ public class JanelaModelarPdf : JanelaMelvevex
     private readonly IReadOnlyList<(long Id, string Nome)> _portas;
     private readonly IReadOnlyList<(long Id, string Nome)> _janelas;
     private string? _caminho;
+    // The scale text that the last detection wrote back, so a new PDF can detect its own.
+    private string? _escalaDetectada;
 
     public LeituraPdf? Leitura { get; private set; }
     public long NivelId { get; private set; }
@@ -155,7 +157,7 @@ public class JanelaModelarPdf : JanelaMelvevex
             IsChecked = true,
             Margin = new Thickness(0, 14, 0, 0),
             Content = Descrito("Criar tipos com a medida de cada etiqueta",
-                "Ex.: etiqueta 80x210 cria (ou reaproveita) o tipo \"80 x 210\" da família escolhida.")
+                "Ex.: etiqueta 800x2100 cria (ou reaproveita) o tipo \"80 x 210\" da família escolhida.")
         };
         formulario.Children.Add(_criarTipos);
 
@@ -214,6 +216,8 @@ public class JanelaModelarPdf : JanelaMelvevex
         // analysis fails, no stale Leitura from the old PDF can be confirmed.
         Leitura = null;
         _modelar.IsEnabled = false;
+        // A scale detected in the previous PDF is not this one's: the box goes back to automatic.
+        if (_escala.Text == _escalaDetectada) _escala.Text = string.Empty;
         // Choosing a file starts the analysis right away, using the page and scale currently
         // typed.
         Analisar();
@@ -269,8 +273,8 @@ public class JanelaModelarPdf : JanelaMelvevex
                 // The detected scale is written back with the current culture, for display only.
                 // LerNumero still reads it back on the next analysis, because it accepts a comma
                 // or a dot as the decimal mark. After this, a new analysis uses the shown value as
-                // a fixed scale, so EscalaDetectada comes back false.
-                _escala.Text = Leitura.Escala.ToString("0.#", CultureInfo.CurrentCulture);
+                // a fixed scale, so EscalaDetectada comes back false, until another PDF is chosen.
+                _escala.Text = _escalaDetectada = Leitura.Escala.ToString("0.#", CultureInfo.CurrentCulture);
             }
             // Modelar is enabled only when at least one wall was read. A PDF with openings but no
             // walls cannot be modelled.

@@ -143,8 +143,10 @@ namespace TorvoVik.Ui
                 RelatorioExcel.Salvar(_relatorio, empresa, dialogo.FileName);
 
                 // UseShellExecute is required on .NET 8 to open a file by its associated program;
-                // without it Process.Start treats the path as an executable and fails.
-                Process.Start(new ProcessStartInfo(dialogo.FileName) { UseShellExecute = true });
+                // without it Process.Start treats the path as an executable and fails. The file is
+                // saved even when no program opens it.
+                try { Process.Start(new ProcessStartInfo(dialogo.FileName) { UseShellExecute = true }); }
+                catch (Exception) { }
             }
             catch (IOException)
             {

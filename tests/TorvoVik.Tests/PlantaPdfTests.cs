@@ -13,8 +13,8 @@ public class PlantaPdfTests
 
     /// <summary>
     /// A 6 × 4 m house at 1:50 as a CAD export draws it: 15 cm walls cut as dark filled
-    /// rectangles, a door gap labelled "90x210" in the bottom wall, a window gap labelled
-    /// "120x100/110" in the top one, and dimension lines.
+    /// rectangles, a door gap labelled "900x2100" in the bottom wall, a window gap labelled
+    /// "1200x1000/1100" in the top one, and dimension lines.
     /// </summary>
     private static string Planta(bool paredes = true, bool cotas = true)
     {
@@ -35,8 +35,8 @@ public class PlantaPdfTests
             Parede(0, 0.15, 0.15, 3.85);
             Parede(5.85, 0.15, 6, 3.85);
         }
-        pagina.AddText("90x210", 6, Ponto(2.3, -0.4), fonte);
-        pagina.AddText("120x100/110", 6, Ponto(3.2, 4.15), fonte);
+        pagina.AddText("900x2100", 6, Ponto(2.3, -0.4), fonte);
+        pagina.AddText("1200x1000/1100", 6, Ponto(3.2, 4.15), fonte);
         if (cotas)
         {
             foreach (var (inicio, fim, y) in new[] { (0.0, 6.0, -1.0), (0.0, 2.0, -1.6), (2.9, 6.0, -1.6), (0.0, 6.0, 4.6) })
@@ -64,7 +64,7 @@ public class PlantaPdfTests
         var janela = leitura.Aberturas.Single(a => a.Tipo == TipoAbertura.Janela);
         Assert.Equal((1.2, 1.0, 1.1), (janela.LarguraEtiqueta, janela.Altura, janela.Peitoril));
         var porta = leitura.Aberturas.Single(a => a.Tipo == TipoAbertura.Porta);
-        Assert.Equal(("90x210", 0.9, 2.1, (double?)null), (porta.Etiqueta, porta.LarguraEtiqueta, porta.Altura, porta.Peitoril));
+        Assert.Equal(("900x2100", 0.9, 2.1, (double?)null), (porta.Etiqueta, porta.LarguraEtiqueta, porta.Altura, porta.Peitoril));
         Assert.Equal(0.9, porta.Largura, 0.01);
         Assert.Equal(2.45, porta.Centro.X, 0.01);
         var hospedeira = leitura.Paredes[porta.Parede];

@@ -42,14 +42,17 @@ public class TabelasTests
     public void Gerar_CamposTitulosTotaisEAgrupamento_ComPrefixoEAparencia()
     {
         var (doc, _, _) = Projeto();
+        var piso = new Floor(doc);
+        foreach (var p in new[] { BuiltInParameter.HOST_AREA_COMPUTED, BuiltInParameter.HOST_VOLUME_COMPUTED, BuiltInParameter.ELEM_TYPE_PARAM })
+            piso.BuiltInParameters[p] = new Parameter(1.0);
         var preferencias = new PreferenciasTabelas();
-        var tipos = new[] { "paredes", "demo_paredes", "por_pavimento", "portas_if", "rooms" }.Select(Tipo).ToList();
+        var tipos = new[] { "paredes", "demo_paredes", "pisos", "por_pavimento", "portas_if", "rooms" }.Select(Tipo).ToList();
 
         var (criadas, puladas, avisos) = Gerar(doc, tipos, [], "Reforma", false, preferencias);
 
         Assert.Equal(new[]
         {
-            "Reforma - TABELA DE PAREDES DE PROJETO", "Reforma - TABELA DE PAREDES A DEMOLIR",
+            "Reforma - TABELA DE PAREDES DE PROJETO", "Reforma - TABELA DE PAREDES A DEMOLIR", "Reforma - TABELA DE PISOS DE PROJETO",
             "Reforma - TABELA DE RESUMO POR PAVIMENTO", "Reforma - TABELA DE PORTAS",
         }, criadas);
         Assert.Equal(0, puladas);
@@ -66,6 +69,11 @@ public class TabelasTests
         Assert.Equal(new ElementId(BuiltInParameter.WALL_BASE_CONSTRAINT), nivel.ParameterId);
         Assert.Equal(nivel.FieldId, paredes.GetSortGroupField(0).FieldId);
         Assert.Equal(0, paredes.GetFilterCount());
+
+        // Floors take the host's own volume, summed like their area.
+        var pisos = tabelas["Reforma - TABELA DE PISOS DE PROJETO"].Definition;
+        Assert.Equal(new[] { "ÁREA", "VOLUME", "TIPO" }, Enumerable.Range(0, pisos.GetFieldCount()).Select(i => pisos.GetField(i).ColumnHeading));
+        Assert.Equal(ScheduleFieldDisplayType.Totals, pisos.GetField(1).DisplayType);
 
         var demolir = tabelas["Reforma - TABELA DE PAREDES A DEMOLIR"].Definition;
         Assert.Equal(ScheduleFilterType.HasValue, Assert.Single(Enumerable.Range(0, demolir.GetFilterCount()).Select(demolir.GetFilter)).FilterType);

@@ -16,7 +16,7 @@ namespace TorvoVik.Modelo.PlantaPdf;
 /// Como funciona:
 ///  - As paredes cortadas são polígonos preenchidos com cor escura; cada par de arestas paralelas
 ///    à distância de uma espessura de parede vira uma faixa, reconduzida ao eixo da parede.
-///  - Portas/janelas podem ter etiquetas em centímetros "80x210" / "120x100/110"; o vão entre faixas
+///  - Portas/janelas podem ter etiquetas "850x2100" / "1200x2100/720"; o vão entre faixas
 ///    alinhadas é a abertura correspondente.
 ///
 /// A escala vem das cotas do desenho, ou é informada por quem chama.
@@ -179,7 +179,7 @@ public static class LeitorPlantaPdf
 
     private static List<Etiqueta> LerEtiquetas(List<Word> palavras)
     {
-        // The label is in centimetres, so width, height and sill are divided by 100 into metres:
+        // The label is in millimetres, so width, height and sill are divided by 1000 into metres:
         // Classificar compares the width with the gap, and the sill, tested against 0.01 to
         // choose the type, is the one the window is placed at.
         return palavras
@@ -187,9 +187,9 @@ public static class LeitorPlantaPdf
             .Where(x => x.m.Success)
             .Select(x => new Etiqueta(
                 new P2(x.p.BoundingBox.Centroid.X, x.p.BoundingBox.Centroid.Y),
-                Numero(x.m.Groups[1].Value) / 100.0,
-                Numero(x.m.Groups[2].Value) / 100.0,
-                x.m.Groups[3].Success ? Numero(x.m.Groups[3].Value) / 100.0 : null,
+                Numero(x.m.Groups[1].Value) / 1000.0,
+                Numero(x.m.Groups[2].Value) / 1000.0,
+                x.m.Groups[3].Success ? Numero(x.m.Groups[3].Value) / 1000.0 : null,
                 x.p.Text))
             .ToList();
     }
