@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
-using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.UI;
 using TorvoVik.Ui;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using TorvoVik.Licenca;
 using TorvoVik.Modelo;
 using TorvoVik.Ui;
 

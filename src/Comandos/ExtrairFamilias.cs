@@ -6,7 +6,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using TorvoVik.Modelo;
 using TorvoVik.Ui;
 
 namespace TorvoVik.Comandos

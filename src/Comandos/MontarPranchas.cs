@@ -7,7 +7,6 @@ using TorvoVik.Ui;
 
 using System.Globalization;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 

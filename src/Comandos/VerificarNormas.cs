@@ -60,7 +60,7 @@ namespace TorvoVik.Comandos
             // Rooms with zero area are dropped here, so unplaced or unenclosed rooms never reach
             // the checks or the final count.
             var rooms = new FilteredElementCollector(doc).OfClass(typeof(SpatialElement))
-                .OfType<Room>().Where(a => ((SpatialElement)a).Area > 0).ToList();
+                .OfType<Room>().Where(a => a.Area > 0).ToList();
             if (rooms.Count == 0)
             {
                 relatorio.Add("Ambientes", Gravidade.Atencao,
@@ -70,15 +70,15 @@ namespace TorvoVik.Comandos
 
             foreach (var room in rooms)
             {
-                var nome = ((Element)room).get_Parameter(BuiltInParameter.ROOM_NAME)?.AsString()
+                var nome = room.get_Parameter(BuiltInParameter.ROOM_NAME)?.AsString()
                     ?? string.Empty;
                 var baixo = nome.ToLowerInvariant();
                 // Trim removes the leading or trailing space left when the number or the name is
                 // empty.
-                var descricao = $"{((SpatialElement)room).Number} {((Element)room).get_Parameter(BuiltInParameter.ROOM_NAME)?.AsString()}".Trim();
+                var descricao = $"{room.Number} {room.get_Parameter(BuiltInParameter.ROOM_NAME)?.AsString()}".Trim();
                 // Revit returns area in square feet; multiplying by 0.3048² converts it, e.g. 100
                 // ft² ≈ 9.29 m².
-                var areaM2 = ((SpatialElement)room).Area * MetrosPorPe * MetrosPorPe;
+                var areaM2 = room.Area * MetrosPorPe * MetrosPorPe;
                 var alturaM = room.UnboundedHeight * MetrosPorPe;
                 var menorLado = MenorLado(room);
 
@@ -190,9 +190,9 @@ namespace TorvoVik.Comandos
             // values fall through to the next source.
             foreach (var parametro in Larguras)
             {
-                var daInstancia = ((Element)porta).get_Parameter(parametro)?.AsDouble() ?? 0;
+                var daInstancia = porta.get_Parameter(parametro)?.AsDouble() ?? 0;
                 if (daInstancia > 0) return daInstancia;
-                var doTipo = ((Element)porta.Symbol)?.get_Parameter(parametro)?.AsDouble() ?? 0;
+                var doTipo = porta.Symbol?.get_Parameter(parametro)?.AsDouble() ?? 0;
                 if (doTipo > 0) return doTipo;
             }
             return 0;
@@ -200,11 +200,11 @@ namespace TorvoVik.Comandos
 
         private static string Identificar(FamilyInstance porta)
         {
-            var marca = ((Element)porta.Symbol)?.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_MARK)?.AsString()
+            var marca = porta.Symbol?.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_MARK)?.AsString()
                 ?? string.Empty;
-            var pavimento = ((Element)((Element)porta).Document.GetElement(((Element)porta).LevelId) as Level)?.Name
+            var pavimento = (porta.Document.GetElement(porta.LevelId) as Level)?.Name
                 ?? string.Empty;
-            var meio = $"{porta.Symbol?.FamilyName} : {((Element)porta.Symbol)?.Name}";
+            var meio = $"{porta.Symbol?.FamilyName} : {porta.Symbol?.Name}";
             return (marca.Length > 0 ? $"{marca} — " : string.Empty) + meio
                 + (pavimento.Length > 0 ? $" ({pavimento})" : string.Empty);
         }

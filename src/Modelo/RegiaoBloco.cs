@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using LineClosed = Autodesk.Revit.DB.Line;
 
 namespace TorvoVik.Modelo;
 
@@ -44,21 +43,21 @@ public sealed record RegiaoBloco(
     public static RegiaoBloco? DaCaixaDeEscopo(Element caixa, View vista)
     {
         var opt    = new Options();
-        var viewGeo = caixa.get_Geometry(opt);
-        if (viewGeo == null) return null;
+        var geometria = caixa.get_Geometry(opt);
+        if (geometria == null) return null;
 
-        var linhas = viewGeo.OfType<LineClosed>().ToList();
+        var linhas = geometria.OfType<Line>().ToList();
         if (linhas.Count == 0) return null;
 
         // Deduz os eixos da caixa: pega a primeira aresta horizontal (sem
         // componente em Z) e usa sua direção como referência de eixo.
-        var arestaZ = linhas.FirstOrDefault(l => Math.Abs(l.Direction.Z) < 0.01);
-        if (arestaZ == null) return null;
+        var arestaHorizontal = linhas.FirstOrDefault(l => Math.Abs(l.Direction.Z) < 0.01);
+        if (arestaHorizontal == null) return null;
 
         // O eixo X desta caixa: projeta a direção da aresta no plano XY
         // e normaliza. Se a caixa estiver paralela aos eixos do projeto,
         // esse vetor será (1,0,0) ou (0,1,0).
-        var horizontal = new XYZ(arestaZ.Direction.X, arestaZ.Direction.Y, 0).Normalize();
+        var horizontal = new XYZ(arestaHorizontal.Direction.X, arestaHorizontal.Direction.Y, 0).Normalize();
         var perpend    = XYZ.BasisZ.CrossProduct(horizontal).Normalize();
 
         // Para alinhar com a vista, escolhe qual dos dois eixos horizontais

@@ -1,7 +1,3 @@
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Effects;
-
 namespace TorvoVik.Ui
 {
     /// <summary>Resultado das ações dos painéis não-modais (Concluir / Cancelar).</summary>

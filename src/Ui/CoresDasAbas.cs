@@ -1,6 +1,4 @@
-using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Events;
 using TorvoVik.Modelo;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,3 @@
-using System.Windows;
-using System.Windows.Controls;
-using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
-
 namespace TorvoVik.Ui;
 
 /// <summary>Uma linha da lista: um tipo de esquadria do projeto.</summary>

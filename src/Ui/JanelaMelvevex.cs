@@ -1,9 +1,9 @@
+using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Media;
-using ProcessoExterno = System.Diagnostics.Process;
 
 namespace TorvoVik.Ui;
 
@@ -29,7 +29,7 @@ public class JanelaMelvevex : Window
         TextOptions.SetTextFormattingMode(this, TextFormattingMode.Display);
 
         // Com o Revit como dono, as duas janelas andam e fecham juntas.
-        var revit = ProcessoExterno.GetCurrentProcess().MainWindowHandle;
+        var revit = Process.GetCurrentProcess().MainWindowHandle;
         // With no main window handle, the owner stays unset and the window centres on the screen
         // instead.
         if (revit != IntPtr.Zero)

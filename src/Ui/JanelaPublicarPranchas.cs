@@ -5,11 +5,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using TorvoVik.Modelo;
-using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
 using ComboBox = System.Windows.Controls.ComboBox;
 using Grid = System.Windows.Controls.Grid;
-using Orientation = System.Windows.Controls.Orientation;
 using ScrollViewer = System.Windows.Controls.ScrollViewer;
 using TextBox = System.Windows.Controls.TextBox;
 

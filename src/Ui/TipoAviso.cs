@@ -1,5 +1,3 @@
-using System.Windows.Controls;
-
 namespace TorvoVik.Ui
 {
     /// <summary>Tipo de aviso para a notificação do plugin.</summary>

@@ -1,7 +1,3 @@
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Effects;
-
 namespace TorvoVik.Ui
 {
     /// <summary>Ícones do plugin.</summary>
