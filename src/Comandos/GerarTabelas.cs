@@ -70,12 +70,12 @@ public class GerarTabelas : ComandoPago
                 }
                 try
                 {
-                    ViewSchedule? tabela = tipo.ModeloIfc != null ? Copia(doc, tipo.ModeloIfc)
+                    ViewSchedule? tabela = tipo.TabelaModelo != null ? Copia(doc, tipo.TabelaModelo)
                         : tipo.Resumo ? Resumo(doc, tipo)
                         : DaCategoria(doc, tipo, nivel, avisos);
                     if (tabela == null)
                     {
-                        avisos.Add($"{tipo.Nome}: o projeto não tem a tabela modelo \"{tipo.ModeloIfc}\".");
+                        avisos.Add($"{tipo.Nome}: o projeto não tem a tabela modelo \"{tipo.TabelaModelo}\".");
                         continue;
                     }
                     // Redone, the old schedule goes (from its sheets too) before the new one takes its name.

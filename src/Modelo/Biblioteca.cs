@@ -130,12 +130,12 @@ public static partial class Biblioteca
             if (partes.Length < 2) continue;
 
             // The folder segment is sanitized: ".." loses its dots and becomes "Sem nome".
-            var na = Path.GetFullPath(Path.Combine(raiz, NomeDePasta(partes[^2]), partes[^1]));
-            if (!na.StartsWith(destino, StringComparison.OrdinalIgnoreCase)) continue;
+            var caminho = Path.GetFullPath(Path.Combine(raiz, NomeDePasta(partes[^2]), partes[^1]));
+            if (!caminho.StartsWith(destino, StringComparison.OrdinalIgnoreCase)) continue;
 
-            Directory.CreateDirectory(Path.GetDirectoryName(na)!);
+            Directory.CreateDirectory(Path.GetDirectoryName(caminho)!);
             // A family already in the library with the same name is replaced.
-            entrada.ExtractToFile(na, overwrite: true);
+            entrada.ExtractToFile(caminho, overwrite: true);
             if (extensao == ExtensaoFamilia) quantas++;
         }
         return quantas;

@@ -149,7 +149,7 @@ namespace TorvoVik.Modelo
         /// This must stay below every array it references, because static initializers run in text
         /// order and a field declared later would still be null here. Entries come in three shapes.
         /// Category tables set CategoriasRevit and ParametrosSchedule. Summaries set only Resumo.
-        /// Template tables set only ModeloIfc. Demolition tables reuse the design categories and
+        /// Template tables set only TabelaModelo. Demolition tables reuse the design categories and
         /// field lists, and differ only in Grupo. demo_outros uses FiltroOutrosDemo and sets no
         /// ParametrosSchedule. Id values are all distinct.
         /// </summary>
@@ -169,16 +169,16 @@ namespace TorvoVik.Modelo
             new TipoTabela { Id="demo_outros", Nome="Outros elementos a demolir", CategoriasRevit={ BuiltInCategory.OST_GenericModel }, FiltroOutrosDemo=true, Grupo=GrupoDemolicao },
             new TipoTabela { Id="por_pavimento", Nome="Resumo por pavimento", Resumo=true, Grupo=GrupoProjeto },
             new TipoTabela { Id="por_categoria", Nome="Resumo por etapa e categoria", Resumo=true, Grupo=GrupoGeral },
-            new TipoTabela { Id="rooms", Nome="Quadro de ambientes (rooms)", ModeloIfc="Modelo_Ambientes_(Rooms)_MUP", Grupo=GrupoGeral },
-            new TipoTabela { Id="parapeito", Nome="Parapeitos e guarda-corpo", ModeloIfc="Modelo_Parapeito_MUP", Grupo=GrupoGeral },
-            new TipoTabela { Id="forro", Nome="Forro de gesso", ModeloIfc="Modelo_Forro_de_Gesso", Grupo=GrupoGeral },
-            new TipoTabela { Id="piso", Nome="Piso (acabamento)", ModeloIfc="Modelo_Piso", Grupo=GrupoGeral },
-            new TipoTabela { Id="soleira", Nome="Soleiras, rodapés e abas", ModeloIfc="Modelo_Soleira,_Rodapé_e_Aba_MUP", Grupo=GrupoGeral },
-            new TipoTabela { Id="esquadria", Nome="Esquadrias (geral)", ModeloIfc="Modelo_Esquadrias_MUP", Grupo=GrupoGeral },
-            new TipoTabela { Id="janelas_if", Nome="Janelas", ModeloIfc="Modelo_Janelas_MUP", Grupo=GrupoGeral },
-            new TipoTabela { Id="portas_if", Nome="Portas", ModeloIfc="Modelo_Portas_MUP", Grupo=GrupoGeral },
-            new TipoTabela { Id="demolicao", Nome="Demolições", ModeloIfc="Modelo_Demolição", Grupo=GrupoGeral },
-            new TipoTabela { Id="reformas", Nome="Reformas (demolições e acréscimos)", ModeloIfc="Modelo_Reformas_MUP", Grupo=GrupoGeral },
+            new TipoTabela { Id="rooms", Nome="Quadro de ambientes (rooms)", TabelaModelo="Modelo_Ambientes_(Rooms)_MUP", Grupo=GrupoGeral },
+            new TipoTabela { Id="parapeito", Nome="Parapeitos e guarda-corpo", TabelaModelo="Modelo_Parapeito_MUP", Grupo=GrupoGeral },
+            new TipoTabela { Id="forro", Nome="Forro de gesso", TabelaModelo="Modelo_Forro_de_Gesso", Grupo=GrupoGeral },
+            new TipoTabela { Id="piso", Nome="Piso (acabamento)", TabelaModelo="Modelo_Piso", Grupo=GrupoGeral },
+            new TipoTabela { Id="soleira", Nome="Soleiras, rodapés e abas", TabelaModelo="Modelo_Soleira,_Rodapé_e_Aba_MUP", Grupo=GrupoGeral },
+            new TipoTabela { Id="esquadria", Nome="Esquadrias (geral)", TabelaModelo="Modelo_Esquadrias_MUP", Grupo=GrupoGeral },
+            new TipoTabela { Id="janelas_if", Nome="Janelas", TabelaModelo="Modelo_Janelas_MUP", Grupo=GrupoGeral },
+            new TipoTabela { Id="portas_if", Nome="Portas", TabelaModelo="Modelo_Portas_MUP", Grupo=GrupoGeral },
+            new TipoTabela { Id="demolicao", Nome="Demolições", TabelaModelo="Modelo_Demolição", Grupo=GrupoGeral },
+            new TipoTabela { Id="reformas", Nome="Reformas (demolições e acréscimos)", TabelaModelo="Modelo_Reformas_MUP", Grupo=GrupoGeral },
         };
     }
 }

@@ -118,15 +118,15 @@ namespace TorvoVik.Ui
                     continue;
                 }
 
-                if (!CorDoArquivo.TryGetValue(chave, out int quarto))
+                if (!CorDoArquivo.TryGetValue(chave, out int posicao))
                 {
                     // A new file takes the lowest palette position no open file holds; once all
                     // ten are taken, FirstOrDefault yields 0, so the first colour repeats.
-                    quarto = Enumerable.Range(0, Paleta.Length)
+                    posicao = Enumerable.Range(0, Paleta.Length)
                         .FirstOrDefault(i => !CorDoArquivo.ContainsValue(i));
-                    CorDoArquivo[chave] = quarto;
+                    CorDoArquivo[chave] = posicao;
                 }
-                Colorir(aba, Paleta[quarto % Paleta.Length]);
+                Colorir(aba, Paleta[posicao % Paleta.Length]);
             }
         }
 
